@@ -1,0 +1,47 @@
+using System;
+using RCEdit.Core;
+using Butler.Library.Project;
+using Butler.Library.CustomLocalization;
+using Butler.Library.GUI;
+
+namespace RCEdit.Core
+{
+    /// <summary>
+    /// Only the ID is serialized; Settings is rebuilt empty by the field initializer on each new
+    /// instance.
+    /// </summary>
+    [Serializable()]
+    public class FunctionType
+    {
+        public FunctionType() { }
+
+        [NonSerialized()]
+        private ControlTypeSettings _Settings = new ControlTypeSettings();
+
+        private IconConverter.FunctionIDs _IDProp;
+        public IconConverter.FunctionIDs ID
+        {
+            get { return _IDProp; }
+            set { _IDProp = value; }
+        }
+
+        /// <summary>
+        /// The enum member's name, which ToString combines with the numeric value, for example "X
+        /// ID=3".
+        /// </summary>
+        public string Key
+        {
+            get { return ID.ToString(); }
+        }
+
+        public ControlTypeSettings Settings
+        {
+            get { return _Settings; }
+        }
+
+        public override string ToString()
+        {
+            return Key + " ID=" + (int)ID;
+        }
+    }
+}

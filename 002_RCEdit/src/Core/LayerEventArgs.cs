@@ -1,0 +1,10 @@
+using System;
+
+namespace RCEdit.Core
+{
+    /// <summary>
+    /// Handler signature for layer events, which pass their data in LayerEventArgs.
+    /// </summary>
+    public delegate void LayerEventHandler(Object sender, LayerEventArgs e);
+
+}
