@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using log4net;
 
 using Butler.Library.CustomLocalization;
-using Butler.Library.GUI;
 
 using Forms = System.Windows.Forms;
 

@@ -7,25 +7,17 @@ using System.Diagnostics;
 using System.Windows.Interop;
 
 using Butler.Library.CustomLocalization; 
-using Butler.Library.RulesEngine;
 using Butler.Project.eib;
 
-using Butler.Library.GUI;
-using Butler.Library.Text;
 
-using Butler.GUI.Windows;
-using Butler.GUI.User_Controls;
 using log4net;
 
 using RCEdit.Core;
 using RCEdit.Properties;
 using System.Windows.Shell;
 using RCEdit.Persistence;
-using RCEdit.GridElements;
 using RCEdit.Splash;
 using System.Linq;
-using RCEdit.Core.ETS;
-using Butler.Library.Utilities;
 using System.Windows.Controls.Primitives;
 
 

@@ -6,7 +6,6 @@ using Infragistics.Windows.Controls;
 using Infragistics.Windows.Controls.Events;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
-using Infragistics.Windows.Editors;
 using RCEdit.Core;
 using RCEdit.Persistence;
 using System;

@@ -2,19 +2,11 @@ using System;
 using System.Windows;
 using Infragistics.Windows.Controls;
 using RCEdit.Core;
-using RCEdit.Core.Data;
-using RCEdit.Core.Project;
-using RCEdit.Core.DataStructs;
 using System.Windows.Controls;
-using Infragistics.Windows.Helpers;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using Butler.Library.GUI;
-using Poc.Library.GUI;
-using Butler.GUI.WPF.Controls;
 
 namespace RCEdit.Controls
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 
 using Butler.CustomLocalization.GUI;
 using Butler.Library.CustomLocalization;
-using Butler.Library.GUI;
 
 using RCEdit.Core;
 using RCEdit.Persistence;

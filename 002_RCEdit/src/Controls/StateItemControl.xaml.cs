@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using Butler.Core;
 using swc = System.Windows.Controls;
 
 namespace RCEdit.Controls

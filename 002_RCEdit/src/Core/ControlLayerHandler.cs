@@ -5,7 +5,6 @@ using System.Linq;
 using Butler.GUI.WPF;
 using log4net;
 using Butler.Library.CustomLocalization;
-using Butler.Library.GUI;
 using System.Windows.Forms;
 
 namespace RCEdit.Core {
@@ -307,7 +306,7 @@ namespace RCEdit.Core {
                     if (null == refCh) {
                         throw new Exception("Channel data not available for menu item='" + LayerItem.DisplayName + "' in layer=" + Caller.Name + "!");
                     }
-                    IEnumerable<Persistence.Function> functions = refCh.GetFunctionsUsedInMenu();
+                    IEnumerable<Function> functions = refCh.GetFunctionsUsedInMenu();
                     if (0==functions.Count()) {
                         throw new Exception("Control layer processing: there is no layer template or function to match the channel '" 
                             + refCh.DisplayName + "' conditions!");
@@ -317,7 +316,7 @@ namespace RCEdit.Core {
                             +refCh.DisplayName + "' conditions and more than one function is available!");
                     }
                     li.TargetLayer=null;
-                    Persistence.Function fn=functions.First();
+                    Function fn=functions.First();
                     li.Function=fn;
             }
             else {
@@ -672,7 +671,7 @@ namespace RCEdit.Core {
                     if (null != refObject) {
                         // process with device function !
                         // this function temp data=copy of data in device
-                        Butler.Core.Function funcByType = refObject.GetFunctionBySubtype(li.SubFunctionType);
+                        Function funcByType = refObject.GetFunctionBySubtype(li.SubFunctionType);
                         li.Function = funcByType;
                         li.FunctionDataReference = refObject;
                     }

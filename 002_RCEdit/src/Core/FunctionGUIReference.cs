@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using RCEdit.Core.Project;
-using RCEdit.Core.DataStructs;
 
 namespace RCEdit.Core
 {

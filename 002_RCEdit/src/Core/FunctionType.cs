@@ -1,8 +1,6 @@
 using System;
 using RCEdit.Core;
-using Butler.Library.Project;
 using Butler.Library.CustomLocalization;
-using Butler.Library.GUI;
 
 namespace RCEdit.Core
 {

@@ -1802,7 +1802,7 @@ namespace RCEdit.Core
 
         public void ConfigEncoderRefresh()
         {
-            Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+            System.Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             mConfigEncoder = new ConfigEncoder(DeviceFamily.DeviceFamily_RCE, Persistence.Library.Instance.CurrentDeviceType,
                             Convert.ToByte(v.Major), Convert.ToByte(v.Minor), Convert.ToUInt16(v.Revision));
 

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using Butler.Core.Archive;
 
 namespace RCEdit.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Butler.Library.GUI;
 using System.Windows;
 using System.Linq;
 

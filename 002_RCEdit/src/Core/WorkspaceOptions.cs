@@ -9,14 +9,11 @@ using RCEdit.Properties;
 using System.Collections.Generic;
 using Butler.Library.CustomLocalization;
 using System.IO;
-using RCEdit.GridElements;
 using log4net;
-using Butler.Library.Options;
 using Butler.Project;
 using System.ComponentModel;
 using RCEdit.Persistence;
 using Butler.Project.eib;
-using Butler.Project.Archive;
 using System.Windows.Threading;
 using System.Configuration;
 

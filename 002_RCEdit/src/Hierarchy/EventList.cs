@@ -4,8 +4,6 @@ using RCEdit.Core;
 using Butler.Library.CustomLocalization;
 using System.Windows;
 using System.Windows.Controls;
-using RCEdit.RuleIDEditor.CommonDialogs;
-using RCEdit.Controls.TreeView;
 using RCEdit.Hierarchy;
 
 namespace RCEdit.Hierarchy

@@ -1,5 +1,3 @@
-using Butler.Core;
-using Butler.Core.Archive;
 using Butler.Library.CustomLocalization;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using log4net;
 using RCEdit.Core;
 using Butler.Project.eib;
-using RoomControllerEditor;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -95,7 +94,7 @@ namespace RCEdit.Persistence
             try 
             {
                 f.Binder = new Ets.Plugin.Helper.FormatterBinder();
-                _Project = (Project)f.Deserialize(ModifyDevice.UserData);
+                _Project = (Project)f.Deserialize(userData);
             }
             catch (Exception e) 
             {

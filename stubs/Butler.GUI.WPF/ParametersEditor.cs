@@ -1,0 +1,131 @@
+// Stand-in for the Butler.GUI.WPF ParametersEditor used by RCEdit: one label + text box/combo box row per visible parameter of a TopParameter.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+using Butler.Project.eib;
+
+namespace Butler.GUI.WPF.ParameterDialog
+{
+    public class ParametersEditor : UserControl
+    {
+        private readonly StackPanel rows = new StackPanel();
+        private TopParameter shown;
+
+        public ParametersEditor()
+        {
+            ReadOnlyTarget = new List<string>();
+            SymbolMapping = new Dictionary<string, string>();
+            TypeMapping = new Dictionary<string, string>();
+            Content = new ScrollViewer { Content = rows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        }
+
+        public event EventHandler<DevParametersEventArgs> ParameterGotFocus;
+        public event EventHandler<DevParamNewValueEventArgs> ParameterLostFocus;
+        public event EventHandler ExitOnTab;
+
+        // Shows the TypeMapping icon of each parameter's Target.
+        public bool DisplayTypeMapping { get; set; }
+
+        // Parameters whose Target is listed here cannot be edited.
+        public List<string> ReadOnlyTarget { get; private set; }
+
+        // Symbol key -> image path.
+        public Dictionary<string, string> SymbolMapping { get; private set; }
+
+        // Target -> image path, e.g. "ets" -> "/Skin;component/Resources/Images/param_ets.png".
+        public Dictionary<string, string> TypeMapping { get; private set; }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property != DataContextProperty) return;
+            if (shown != null) shown.ValueParameters.CollectionChanged -= ValueParameters_CollectionChanged;
+            shown = DataContext as TopParameter;
+            if (shown != null) shown.ValueParameters.CollectionChanged += ValueParameters_CollectionChanged;
+            Fill();
+        }
+
+        private void ValueParameters_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Fill();
+        }
+
+        private void Fill()
+        {
+            rows.Children.Clear();
+            if (shown == null) return;
+            foreach (DeviceParameter parameter in shown.ValueParameters.ToList())
+            {
+                rows.Children.Add(CreateRow(parameter));
+            }
+        }
+
+        private DockPanel CreateRow(DeviceParameter parameter)
+        {
+            DockPanel row = new DockPanel { Margin = new Thickness(2) };
+            string icon;
+            if (DisplayTypeMapping && parameter.Target != null && TypeMapping.TryGetValue(parameter.Target, out icon))
+            {
+                Image image = new Image { Width = 16, Height = 16, Source = new BitmapImage(new Uri("pack://application:,,," + icon)) };
+                DockPanel.SetDock(image, Dock.Left);
+                row.Children.Add(image);
+            }
+            Label label = new Label { Content = parameter.Description ?? parameter.Name, Width = 200 };
+            DockPanel.SetDock(label, Dock.Left);
+            row.Children.Add(label);
+
+            bool readOnly = ReadOnlyTarget.Contains(parameter.Target);
+            Control editor;
+            if (parameter.Parameter.ParamType.EnumValues.Count > 0)
+            {
+                ComboBox box = new ComboBox { IsEnabled = !readOnly };
+                box.ItemsSource = parameter.Parameter.ParamType.EnumValues.Select(v => v.DisplayedValue).ToList();
+                // An enum parameter's value is the index of the chosen entry.
+                box.SetBinding(Selector.SelectedIndexProperty, new Binding("Value") { Source = parameter, Mode = BindingMode.TwoWay });
+                editor = box;
+            }
+            else
+            {
+                TextBox box = new TextBox { IsReadOnly = readOnly };
+                box.SetBinding(TextBox.TextProperty, new Binding("Value") { Source = parameter, Mode = BindingMode.OneWay });
+                box.LostFocus += (s, e) =>
+                {
+                    if (!readOnly) parameter.Value = box.Text;
+                };
+                editor = box;
+            }
+            editor.GotFocus += (s, e) =>
+            {
+                EventHandler<DevParametersEventArgs> handler = ParameterGotFocus;
+                if (handler != null) handler(this, new DevParametersEventArgs(parameter));
+            };
+            editor.LostFocus += (s, e) =>
+            {
+                EventHandler<DevParamNewValueEventArgs> handler = ParameterLostFocus;
+                if (handler != null) handler(this, new DevParamNewValueEventArgs(parameter, parameter.Value));
+            };
+            editor.PreviewKeyDown += Editor_PreviewKeyDown;
+            row.Children.Add(editor);
+            return row;
+        }
+
+        // Tab on the last row leaves the editor.
+        private void Editor_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            EventHandler handler = ExitOnTab;
+            if (e.Key != Key.Tab || Keyboard.Modifiers != ModifierKeys.None || handler == null) return;
+            if (((DockPanel)rows.Children[rows.Children.Count - 1]).Children.Contains((UIElement)sender))
+            {
+                e.Handled = true;
+                handler(this, EventArgs.Empty);
+            }
+        }
+    }
+}
