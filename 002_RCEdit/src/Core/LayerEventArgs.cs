@@ -7,4 +7,14 @@ namespace RCEdit.Core
     /// </summary>
     public delegate void LayerEventHandler(Object sender, LayerEventArgs e);
 
+    public class LayerEventArgs : EventArgs
+    {
+        public LayerEventArgs(Layer layer)
+        {
+            Layer = layer;
+        }
+
+        public Layer Layer { get; private set; }
+    }
+
 }

@@ -137,4 +137,31 @@ namespace RCEdit.Core
             get { return !string.IsNullOrEmpty(SecondName); }
         }
     }
+
+    /// <summary>
+    /// A named parameter of a function, e.g. "Target" or "SzeneID0".
+    /// </summary>
+    [Serializable]
+    public class Parameter : ICloneable
+    {
+        private string _Name;
+        private string _Value;
+
+        public string Name
+        {
+            get { return _Name; }
+            set { _Name = value; }
+        }
+
+        public string Value
+        {
+            get { return _Value; }
+            set { _Value = value; }
+        }
+
+        public object Clone()
+        {
+            return this.MemberwiseClone();
+        }
+    }
 }

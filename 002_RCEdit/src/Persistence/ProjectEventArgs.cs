@@ -7,4 +7,14 @@ namespace RCEdit.Persistence
     /// </summary>
     public delegate void ProjectEventHandler(Object sender, ProjectEventArgs e);
 
+    public class ProjectEventArgs : EventArgs
+    {
+        public ProjectEventArgs(RCEdit.Core.Project project)
+        {
+            Project = project;
+        }
+
+        public RCEdit.Core.Project Project { get; private set; }
+    }
+
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using EIBA.Interop.EtecDOM;
 
 namespace RCEdit.Tests.Helper
@@ -8,8 +7,7 @@ namespace RCEdit.Tests.Helper
     {
         public static void RegisterSplashListener()
         {
-            if (Debug.Listeners["RCEdit.Splash"] == null)
-                Debug.Listeners.Add(new DefaultTraceListener { Name = "RCEdit.Splash" });
+            RCEdit.Splash.LocalTraceListener listener = RCEdit.Splash.LocalTraceListener.Listener;
         }
 
         public static DeviceClass NewDevice()

@@ -1,0 +1,13 @@
+namespace RCEdit.Controls
+{
+    /// <summary>
+    /// The state a status icon shows for an item.
+    /// </summary>
+    public enum ItemStatus
+    {
+        Ok,
+        Warning,
+        Error,
+        None
+    }
+}
