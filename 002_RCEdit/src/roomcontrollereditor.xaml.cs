@@ -812,6 +812,7 @@ namespace RCEdit
             // indicators start out set.
             Project.ActiveProject.IndicatorETSProgrammingRequired = true;
             Project.ActiveProject.IndicatorSDcardProgrammingRequired = true;
+            WorkspaceOptions.Instance.ResetParametersStatus();
         }
 
 
@@ -860,6 +861,7 @@ namespace RCEdit
                     string msg = RCEdit.Properties.Resources.Cannot_Load + "\n\n" + exOne.Message;
                     InitNewProject();
                 }
+                Project.ActiveProject.ReadEtsCommunicationObjects(ModifyDevice);
 
             }
             // Returns null when there are no channels.

@@ -659,7 +659,7 @@ namespace RCEdit.Core
 
         private void ProjectLoad_ProjectLoaded(object sender, Persistence.ProjectEventArgs e)
         {
-
+            ResetParametersStatus();
         }
     }
 }

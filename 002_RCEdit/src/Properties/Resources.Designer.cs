@@ -463,6 +463,15 @@ namespace RCEdit.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Write the changes to the device?.
+        /// </summary>
+        public static string Question_CommitChanges {
+            get {
+                return ResourceManager.GetString("Question_CommitChanges", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The project has unsaved changes. Discard them?.
         /// </summary>
         public static string Question_DiscardChanges {

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 using System.Xml;
+using Butler.Library.CustomLocalization;
 using Ets.Plugin.Helper;
 using RCEdit.Core;
 using RCEdit.Persistence;
@@ -70,16 +71,57 @@ namespace RCEdit.Tests.Editor
             Library.Instance.IsLoaded = true;
         }
 
-        static void Run(LibraryLoad loader, string name, params object[] args)
+        // What RoomControllerEditor.InitNewProject does. Under Mono the input language has no
+        // culture, so GetDefaultLanguage gives an empty id; "en" is wired the same way instead.
+        public static Project NewProject()
+        {
+            Load();
+            Project.ActiveProject = null;
+            Project project = Project.ActiveProject;
+            project.Languages.Clear();
+            project.Languages.Add(NewLanguage(project, "en", 0));
+            foreach (ChannelDefinition definition in Library.Instance.Channels)
+            {
+                Channel channel = new Channel();
+                channel.Key = definition.Key;
+                channel.Definition = definition;
+                project.Channels.Add(channel);
+            }
+            Layer layer = (Layer)Library.Instance.GetTemplateLayer("Home").Clone();
+            layer.Type = LayerType.TopLayer;
+            layer.LayerGuiPosition = 0;
+            project.Layers.Add(layer);
+            project.ReassignTargetLayer();
+            Call(project, "SyncronyzeDependencyParameters");
+            project.IndicatorETSProgrammingRequired = true;
+            project.IndicatorSDcardProgrammingRequired = true;
+            return project;
+        }
+
+        public static Language NewLanguage(Project project, string id, int index)
+        {
+            Language language = new Language(id, true);
+            language.Index = index;
+            language.BeforePropertyChanged += project.Language_BeforePropertyChanged;
+            return language;
+        }
+
+        // Calls a member the program reaches from inside its own assembly (internal or private).
+        public static object Call(object target, string name, params object[] args)
         {
             try
             {
-                typeof(LibraryLoad).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(loader, args);
+                return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {
                 throw e.InnerException;
             }
+        }
+
+        static void Run(LibraryLoad loader, string name, params object[] args)
+        {
+            Call(loader, name, args);
         }
     }
 }

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using EIBA.Interop.EtecDOM;
+using Ets.Plugin.Helper;
+using Ets.Plugin.Helper.ETS;
+using RCEdit.Core;
+using RCEdit.Persistence;
+using Xunit;
+
+namespace RCEdit.Tests.Editor
+{
+    [Collection("Editor")]
+    public class ProjectFileTests
+    {
+        // The deserialisation of ProjectLoad.Load and LoadProjectFromDevice; ProjectSetup, which
+        // follows it, names WPF's MessageBox.
+        internal static Project Read(Stream data)
+        {
+            BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new FormatterBinder();
+            return (Project)formatter.Deserialize(data);
+        }
+
+        [Fact]
+        public void SavedProjectOpensAgain()
+        {
+            Project project = TestLibrary.NewProject();
+            project.Languages.Add(TestLibrary.NewLanguage(project, "de", 1));
+            project.SyncLayersText();
+            project.Channels[0].Name = "Kitchen";
+            project.Channels[0].Names.SetString("de", "Küche");
+            project.Scenes.Add(new Scene("1") { Name = "Evening" });
+            string file = Path.Combine(TestLibrary.SetupDir, Guid.NewGuid().ToString("N") + ".rcprj");
+
+            new ProjectSave().Save(project, file);
+            Project loaded;
+            using (FileStream data = new FileStream(file, FileMode.Open))
+            {
+                loaded = Read(data);
+            }
+
+            Assert.False(project.Modifiers.Modified);
+            Assert.Equal(Library.Instance.ETSDevice.Key, loaded.DeviceKey);
+            Assert.Equal(new[] { "en", "de" }, loaded.Languages.Select(l => l.Id));
+            Assert.Equal("Kitchen", loaded.Channels[0].GetName("en"));
+            Assert.Equal("Küche", loaded.Channels[0].GetName("de"));
+            Assert.Equal(project.Channels.Count, loaded.Channels.Count);
+            Assert.Equal("Evening", loaded.Scenes.Single().GetName("en"));
+            Assert.Equal("Home", loaded.Layers.Single().LayerTemplate);
+            Assert.Equal("Start", loaded.Layers[0].GetItem("Title").Texts.GetString("de"));
+        }
+    }
+
+    [Collection("Editor")]
+    public class PluginCommitTests
+    {
+        [Fact]
+        public void CommitWritesParametersObjectsAndUserData()
+        {
+            Project project = TestLibrary.NewProject();
+            // Channel.SynchronizeETSParameters names RoomControllerEditor (WPF), so no channels.
+            project.Channels.Clear();
+            project.EtsDeviceCommunicationObjects.Add(new CommunicationObject("11") { Name = "Kitchen light" });
+            DeviceClass device = Helper.EtsHost.NewDevice();
+            DeviceParameterClass configId = device.AddParameter("2", "ConfigID", new UIParameterClass(EtecBaseType.Text, false), "");
+            DeviceParameterClass weather = device.AddParameter("6", "WeatherDisplay", new UIParameterClass(EtecBaseType.Enumeration, false), 0m);
+            device.AddCommunicationObject("11", 11, "Channel 1 Switching");
+            Ets3DeviceAdapter adapter = new Ets3DeviceAdapter(device);
+            // What RoomControllerEditor.modifyDevice_BeforeCommit does.
+            adapter.BeforeCommit += (s, e) =>
+            {
+                TestLibrary.Call(project, "WriteEtsCommunicationObjects", adapter);
+                project.SynchronizeETSParameters(adapter);
+                TestLibrary.Call(project, "ReadEtsParameters");
+            };
+            Library.Instance.ETSDevice.SetParameterValue("6", "1");
+            try
+            {
+                // The stand-in is no COM object: ExportParameters fails at Marshal.ReleaseComObject.
+                Assert.Throws<ArgumentException>(() => adapter.Commit());
+            }
+            finally
+            {
+                Library.Instance.ETSDevice.SetParameterValue("6", "0");
+            }
+
+            string config = project.ConfigEncoder.ToETSParameterString();
+            Assert.Equal(config, configId.Value);
+            Assert.Equal(1m, weather.Value);
+            Assert.Equal(config, project.ETSParameters.Single(p => p.Name == "ConfigID").Value);
+            Assert.Equal("Kitchen light", adapter.GetCommunicationObject("11").Name);
+
+            // What RoomControllerEditor.modifyDevice_AfterCommit does.
+            project.EtsDeviceCommunicationObjects.Clear();
+            new ProjectSave().SaveToDevice(project, adapter.UserData);
+            Project loaded = ProjectFileTests.Read(new MemoryStream(device.ReadExtData("4A01EB74-BE38-47f3-A5F4-15EB0D796EE0")));
+
+            Assert.Equal("RC-1", loaded.DeviceKey);
+            Assert.Equal("Home", loaded.Layers.Single().LayerTemplate);
+        }
+    }
+
+    [Collection("Editor")]
+    public class MemoryUseTests
+    {
+        [Fact]
+        public void UsedMemoryCountsWholeKiBOfTheBinFiles()
+        {
+            TestLibrary.Load();
+            BinaryGenerator generator = new BinaryGenerator();
+            // Generate (which sets OutputPath for MemoryCalculate) names WPF in LoadDefaultBitmaps.
+            string outputPath = Path.Combine(WorkspaceOptions.OutputPath, Guid.NewGuid().ToString("N"), "MemoryOutput") + "\\";
+            typeof(BinaryGenerator).GetProperty("OutputPath").SetValue(generator, outputPath);
+            string bin = Directory.CreateDirectory(outputPath + @"\Bin").FullName;
+            File.WriteAllBytes(Path.Combine(bin, "menu.bin"), new byte[1800]);
+            File.WriteAllBytes(Path.Combine(bin, "texts.bin"), new byte[1800]);
+            File.WriteAllBytes(Path.Combine(bin, "rcconfig.bin"), new byte[4096]);
+            File.WriteAllBytes(Path.Combine(bin, "fonts.bin"), new byte[4096]);
+            List<string> ignored = Library.Instance.ProjectOutputOptions.IgnoreOnMemoryCalc;
+            ignored.Add("fonts.bin");
+            try
+            {
+                Assert.Equal(2f, generator.GetUsedOutputMemory());
+            }
+            finally
+            {
+                ignored.Remove("fonts.bin");
+            }
+        }
+    }
+
+    [Collection("Editor")]
+    public class ParameterStatusTests
+    {
+        [Fact]
+        public void SdcardWarningOnlyAfterAVisibleParameterChanged()
+        {
+            Project project = TestLibrary.NewProject();
+            ProjectLoad.OnProjectLoaded(new ProjectEventArgs(project));
+            List<ParameterTargetType> sdcard = new List<ParameterTargetType> { ParameterTargetType.sdcard };
+            List<WarnUserEventArgs> warnings = new List<WarnUserEventArgs>();
+            // The snapshot also starts a poll that warns from its own thread (other sender).
+            WarnUserEventHandler handler = (s, e) => { if (s == WorkspaceOptions.Instance) warnings.Add(e); };
+            WorkspaceOptions.WarnUserChanged += handler;
+            try
+            {
+                WorkspaceOptions.Instance.CheckParameterStatus(sdcard, false);
+                Assert.Empty(warnings);
+
+                Assert.True(Library.Instance.ETSDevice.DeviceParameters["3"].Visible);
+                Library.Instance.ETSDevice.SetParameterValue("3", "5");
+                WorkspaceOptions.Instance.CheckParameterStatus(sdcard, false);
+            }
+            finally
+            {
+                WorkspaceOptions.WarnUserChanged -= handler;
+                Library.Instance.ETSDevice.SetParameterValue("3", "0");
+            }
+
+            WarnUserEventArgs warning = warnings.Single();
+            Assert.Equal(ParameterTargetType.sdcard, warning.WarnType);
+            Assert.True(warning.IsActive);
+        }
+    }
+}

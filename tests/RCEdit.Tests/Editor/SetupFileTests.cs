@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using IconConverter;
+using RCEdit.Core;
+using Xunit;
+
+namespace RCEdit.Tests.Editor
+{
+    public class AppConfigTests
+    {
+        [Fact]
+        public void ShippedFileGivesItsValues()
+        {
+            AppConfig config = new AppConfig();
+            config.Load(Path.Combine(TestLibrary.BaseDir, "RCEdit"));
+
+            Assert.Equal("|ApplicationData|\\RCEdit", config.RootOutputDirectory);
+            Assert.Equal("|ApplicationData|\\RCEdit\\Skins", config.UnpackedSkinsFolder);
+            Assert.Equal("en", config.GUILanguage);
+            Assert.Equal(8192f, config.RCMemory);
+            Assert.True(config.UseSkinArchive);
+            Assert.False(config.DevelopmentMode || config.ETSDevelopmentMode);
+        }
+
+        [Fact]
+        public void FolderWithoutFileKeepsTheDefaults()
+        {
+            AppConfig config = new AppConfig();
+            config.Load(Path.GetTempPath() + Guid.NewGuid().ToString("N"));
+
+            Assert.Null(config.RootOutputDirectory);
+            Assert.Equal(8192f, config.RCMemory);
+            Assert.True(config.UseSkinArchive);
+        }
+    }
+
+    [Collection("Editor")]
+    public class SkinTests
+    {
+        static Skin LoadShipped(bool fromArchive)
+        {
+            Skin skin = fromArchive
+                ? new Skin("Default", Path.Combine(TestLibrary.SetupDir, "Skins", "Default.skin"), Path.Combine(TestLibrary.SetupDir, "Temp", Guid.NewGuid().ToString("N")))
+                : new Skin("Default", Path.Combine(TestLibrary.BaseDir, "skins", "Default"));
+            skin.Load();
+            return skin;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ShippedSkinLoads(bool fromArchive)
+        {
+            TestLibrary.Load();
+            Skin skin = LoadShipped(fromArchive);
+
+            Assert.True(File.Exists(skin.BasePath + Skin.DescriptionFileName));
+            Assert.True(File.Exists(Path.Combine(skin.SymbolsPath, "Lights", "Bulb.png")));
+            Assert.True(File.Exists(skin.Background));
+            Assert.NotNull(skin.GetDisplaySettings(3.5f));
+            Assert.Null(skin.GetDisplaySettings(7f));
+            Assert.False(skin.GetSkinBackgroundImage(ItemType.Body).UseBackColor);
+            Assert.True(skin.GetSkinBackgroundImage(ItemType.Header).UseBackColor);
+            Assert.True(skin.GetSkinBackgroundImage(ItemType.Footer).UseBackColor);
+        }
+
+        [Fact]
+        public void TextLengthIsCheckedAgainstTheSmallestButton()
+        {
+            TestLibrary.Load();
+            Skin skin = LoadShipped(false);
+
+            Assert.True(skin.CheckTextLength("Light"));
+            Assert.False(skin.CheckTextLength("Ceiling light in the living room"));
+        }
+    }
+
+    [Collection("Editor")]
+    public class FirmwareTests
+    {
+        [Fact]
+        public void ShippedFirmwareFitsTheDevice()
+        {
+            FirmwareHeader header;
+            Assert.True(new FirmwarePacker().TryReadHeader(Path.Combine(TestLibrary.BaseDir, "RCEdit", "Input", "Firmware", "rc-firmware.fw"), out header));
+
+            Assert.True(Firmware.IsCompatible(header));
+            header.DeviceType = (DeviceType)2;
+            Assert.False(Firmware.IsCompatible(header));
+        }
+    }
+}
