@@ -4,6 +4,7 @@ using System.Windows;
 using EIBA.Interop.EtecDOM;
 using Ets.Plugin.Helper;
 
+using RCEdit.Core;
 using RCEdit.Splash;
 
 namespace RCEdit
@@ -47,7 +48,7 @@ namespace RCEdit
                 // clears the communication objects that BeforeCommit writes.
                 window.Closing += delegate(object sender, CancelEventArgs e)
                 {
-                    if (!editor.ProjectModified)
+                    if (!editor.ProjectModified && !WorkspaceOptions.EtsWarning && !WorkspaceOptions.SDCardWarning)
                         return;
 
                     switch (MessageBox.Show(window, Properties.Resources.Question_CommitChanges,

@@ -54,6 +54,8 @@ namespace Butler.GUI.WPF.ParameterDialog
 
         private void ValueParameters_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // A parameter replaced by itself only announces a new value: its bound row already shows it.
+            if (e.Action == NotifyCollectionChangedAction.Replace && e.OldItems[0] == e.NewItems[0]) return;
             Fill();
         }
 
@@ -99,18 +101,19 @@ namespace Butler.GUI.WPF.ParameterDialog
                 {
                     if (!readOnly) parameter.Value = box.Text;
                 };
+                // The focus events are for the text rows only.
+                box.GotFocus += (s, e) =>
+                {
+                    EventHandler<DevParametersEventArgs> handler = ParameterGotFocus;
+                    if (handler != null) handler(this, new DevParametersEventArgs(parameter));
+                };
+                box.LostFocus += (s, e) =>
+                {
+                    EventHandler<DevParamNewValueEventArgs> handler = ParameterLostFocus;
+                    if (handler != null) handler(this, new DevParamNewValueEventArgs(parameter, parameter.Value));
+                };
                 editor = box;
             }
-            editor.GotFocus += (s, e) =>
-            {
-                EventHandler<DevParametersEventArgs> handler = ParameterGotFocus;
-                if (handler != null) handler(this, new DevParametersEventArgs(parameter));
-            };
-            editor.LostFocus += (s, e) =>
-            {
-                EventHandler<DevParamNewValueEventArgs> handler = ParameterLostFocus;
-                if (handler != null) handler(this, new DevParamNewValueEventArgs(parameter, parameter.Value));
-            };
             editor.PreviewKeyDown += Editor_PreviewKeyDown;
             row.Children.Add(editor);
             return row;

@@ -2,11 +2,40 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace Infragistics.Windows.Controls
 {
     public class XamTabControl : TabControl
     {
+        private bool started;
+
+        // Hosted controls expect their first Loaded at start-up: every tab is shown once, then the selection is restored.
+        public XamTabControl()
+        {
+            Loaded += (s, e) =>
+            {
+                if (started) return;
+                started = true;
+                ShowTab(0, SelectedItem);
+            };
+        }
+
+        // One tab per dispatcher step, below Loaded priority, so each tab's Loaded runs before the next is selected.
+        private void ShowTab(int index, object selected)
+        {
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+            {
+                if (index >= Items.Count)
+                {
+                    SelectedItem = selected;
+                    return;
+                }
+                SelectedIndex = index;
+                UpdateLayout();
+                ShowTab(index + 1, selected);
+            }));
+        }
     }
 
     public enum SelectionType

@@ -42,6 +42,7 @@ namespace RCEdit.Core
         private List<SkinDisplaySetting> _DisplaySettings;
         private List<PreviewImageEntry> _PreviewImages;
         private Bitmap _BackgroundBitmap;
+        private readonly object _BackgroundLock = new object();
 
         private class PreviewImageEntry
         {
@@ -259,7 +260,10 @@ namespace RCEdit.Core
             _Backgrounds = new Dictionary<ItemType, SkinBackgroundImage>();
             _DisplaySettings = new List<SkinDisplaySetting>();
             _PreviewImages = new List<PreviewImageEntry>();
-            _BackgroundBitmap = null;
+            lock (_BackgroundLock)
+            {
+                _BackgroundBitmap = null;
+            }
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -343,15 +347,19 @@ namespace RCEdit.Core
                 return;
             }
 
-            if (null == _BackgroundBitmap)
+            // The bitmap is shared by the UI thread and the memory calculation worker.
+            lock (_BackgroundLock)
             {
-                // Copied so that the file is not kept locked.
-                using (Image image = Image.FromFile(Background))
+                if (null == _BackgroundBitmap)
                 {
-                    _BackgroundBitmap = new Bitmap(image);
+                    // Copied so that the file is not kept locked.
+                    using (Image image = Image.FromFile(Background))
+                    {
+                        _BackgroundBitmap = new Bitmap(image);
+                    }
                 }
+                g.DrawImage(_BackgroundBitmap, new Rectangle(0, 0, width, height), new Rectangle(x, y, width, height), GraphicsUnit.Pixel);
             }
-            g.DrawImage(_BackgroundBitmap, new Rectangle(0, 0, width, height), new Rectangle(x, y, width, height), GraphicsUnit.Pixel);
             background.DrawLines(g, width, height);
         }
 

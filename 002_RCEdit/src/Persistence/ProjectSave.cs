@@ -48,10 +48,12 @@ namespace RCEdit.Persistence
 
         /// <summary>
         /// The project is stamped with the key and name of the device description first, which
-        /// ProjectLoad checks when it loads the project again.
+        /// ProjectLoad checks when it loads the project again, and takes the current device
+        /// parameter values, which ProjectLoad writes back to the device.
         /// </summary>
         private void Serialize(Project project, Stream stream)
         {
+            project.ReadEtsParameters();
             project.DeviceKey = Library.Instance.ETSDevice.Key;
             project.DeviceName = Library.Instance.ETSDevice.Name;
             try

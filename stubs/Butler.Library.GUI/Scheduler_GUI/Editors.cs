@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -39,6 +40,12 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
                     editors[a.EditedType] = t;
                 }
             }
+        }
+
+        // The edited type of that name, or null.
+        internal static Type FindEditedType(string name)
+        {
+            return editors.Keys.FirstOrDefault(t => t.Name == name);
         }
 
         // The editor for the type or its nearest base type, or null.

@@ -98,7 +98,13 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
             details.Children.Clear();
             SchedulerScenario s = list.SelectedItem as SchedulerScenario;
             if (s == null) return;
-            details.Children.Add(CreateEditor(s.Reference == null ? null : s.Reference.GetType(), s.Reference, null, v =>
+            SchedulerCategory c = FindCategory(s.Category);
+            Type named = EditorManager.FindEditedType(s.Category);
+            // A null value takes its type from the category: the template's, else the type named like the
+            // category, which is the reference's type when the template has no reference, else the values'.
+            object templateReference = c == null ? null : c.TemplateNewScenario.Reference;
+            Type referenceType = s.Reference != null ? s.Reference.GetType() : templateReference != null ? templateReference.GetType() : named;
+            details.Children.Add(CreateEditor(referenceType, s.Reference, null, v =>
             {
                 s.Reference = v;
                 list.Items.Refresh();
@@ -112,7 +118,9 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
                 week.Children.Add(box);
             }
             details.Children.Add(week);
-            object known = s.Intervals.Select(i => i.Value).FirstOrDefault(v => v != null) ?? GetSchedulerCategory(s.Category ?? "").DefaultIntervalValue;
+            object known = s.Intervals.Select(i => i.Value).FirstOrDefault(v => v != null) ?? (c == null ? null :
+                c.DefaultIntervalValue ?? c.TemplateNewScenario.Intervals.Select(i => i.Value).FirstOrDefault(v => v != null));
+            Type valueType = known != null ? known.GetType() : referenceType != named ? named : null;
             foreach (SchedulerInterval interval in s.Intervals)
             {
                 SchedulerInterval i = interval;
@@ -123,19 +131,26 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
                 CheckBox ignore = new CheckBox { Content = "Ignore", Margin = new Thickness(2) };
                 ignore.SetBinding(CheckBox.IsCheckedProperty, new Binding("IgnoreValue") { Source = i });
                 row.Children.Add(ignore);
-                object v0 = i.Value ?? known;
-                row.Children.Add(CreateEditor(v0 == null ? null : v0.GetType(), i.Value, s.Reference, v => { i.Value = v; s.OnPropertyChanged("Intervals"); }));
+                row.Children.Add(CreateEditor(i.Value != null ? i.Value.GetType() : valueType, i.Value, s.Reference, v => { i.Value = v; s.OnPropertyChanged("Intervals"); }));
                 row.Children.Add(MakeButton("x", delegate { s.Intervals.Remove(i); s.OnPropertyChanged("Intervals"); ShowScenario(); }));
                 details.Children.Add(row);
             }
             details.Children.Add(MakeButton("Add interval", delegate
             {
                 TimeSpan start = s.Intervals.Count == 0 ? TimeSpan.Zero : TimeSpan.FromHours(Math.Min(23, s.Intervals.Max(i => i.Start).TotalHours + 1));
-                s.Intervals.Add(new SchedulerInterval { Start = start, Value = SchedulerInterval.CopyValue(GetSchedulerCategory(s.Category ?? "").DefaultIntervalValue) });
+                s.Intervals.Add(new SchedulerInterval { Start = start, Value = c == null ? null : SchedulerInterval.CopyValue(c.DefaultIntervalValue) });
                 s.Intervals.Sort((a, b) => a.Start.CompareTo(b.Start));
                 s.OnPropertyChanged("Intervals");
                 ShowScenario();
             }));
+        }
+
+        // Looking a category up does not offer it: only the callers' GetSchedulerCategory does.
+        private SchedulerCategory FindCategory(string name)
+        {
+            SchedulerCategory c;
+            categories.TryGetValue(name ?? "", out c);
+            return c;
         }
 
         // The editor registered for the type, given the value as DataContext; a text for types without editor.

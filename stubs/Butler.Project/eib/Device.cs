@@ -12,6 +12,7 @@ namespace Butler.Project.eib
         private readonly Dictionary<string, DeviceCommunicationObject> deviceCommunicationObjects = new Dictionary<string, DeviceCommunicationObject>();
         private readonly ObservableCollection<TopParameter> topParameters = new ObservableCollection<TopParameter>();
         private Dictionary<string, string> cachedValues = new Dictionary<string, string>();
+        private readonly List<DeviceParameter> changed = new List<DeviceParameter>();
         private List<TopParameter> pages;
         private bool refreshing;
         private bool pending;
@@ -89,6 +90,14 @@ namespace Butler.Project.eib
             Refresh();
         }
 
+        // A value change after UpdateParameters re-announces the parameter's page (see Evaluate).
+        internal void ValueChanged(DeviceParameter parameter)
+        {
+            if (pages == null) return;
+            if (!changed.Contains(parameter)) changed.Add(parameter);
+            Refresh();
+        }
+
         // Collection handlers may change values while the collections are updated: such changes only
         // mark the state dirty and the outer pass runs again, so no collection is changed inside its own event.
         internal void Refresh()
@@ -117,6 +126,9 @@ namespace Butler.Project.eib
 
         private void Evaluate()
         {
+            List<DeviceParameter> announce = changed.ToList();
+            changed.Clear();
+
             foreach (DeviceParameter parameter in deviceParameters.Values)
             {
                 parameter.Visible = IsShown(parameter);
@@ -138,9 +150,23 @@ namespace Butler.Project.eib
             }
 
             Sync(topParameters, pages, t => t.Page.Visible);
+            List<TopParameter> touched = pages.Where(t => announce.Any(t.Members.Contains)).ToList();
+            // The page of a changed value is removed and added again, so Add handlers (re)attach to it
+            // before its ValueParameters announce the change.
+            foreach (TopParameter page in touched)
+            {
+                int index = topParameters.IndexOf(page);
+                if (index < 0) continue;
+                topParameters.RemoveAt(index);
+                topParameters.Insert(index, page);
+            }
             foreach (TopParameter page in pages)
             {
-                Sync(page.ValueParameters, page.Members, p => p.Visible);
+                if (Sync(page.ValueParameters, page.Members, p => p.Visible) || !touched.Contains(page)) continue;
+                foreach (DeviceParameter parameter in announce)
+                {
+                    page.Announce(parameter);
+                }
             }
         }
 
@@ -175,23 +201,30 @@ namespace Butler.Project.eib
             }
         }
 
-        // shown is kept an ordered subsequence of all: items are inserted or removed in place.
-        private static void Sync<T>(ObservableCollection<T> shown, List<T> all, Func<T, bool> visible) where T : class
+        // shown is kept an ordered subsequence of all: items are inserted or removed in place. True if shown changed.
+        private static bool Sync<T>(ObservableCollection<T> shown, List<T> all, Func<T, bool> visible) where T : class
         {
+            bool changes = false;
             int i = 0;
             foreach (T item in all)
             {
                 bool present = i < shown.Count && shown[i] == item;
                 if (visible(item))
                 {
-                    if (!present) shown.Insert(i, item);
+                    if (!present)
+                    {
+                        shown.Insert(i, item);
+                        changes = true;
+                    }
                     i++;
                 }
                 else if (present)
                 {
                     shown.RemoveAt(i);
+                    changes = true;
                 }
             }
+            return changes;
         }
     }
 }

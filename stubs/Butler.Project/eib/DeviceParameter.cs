@@ -35,7 +35,7 @@ namespace Butler.Project.eib
                 if (this.value == value) return;
                 this.value = value;
                 OnPropertyChanged("Value");
-                device.Refresh();
+                device.ValueChanged(this);
             }
         }
 

@@ -34,12 +34,24 @@ namespace RCEdit.Tests.Editor
             project.Channels[0].Names.SetString("de", "Küche");
             project.Scenes.Add(new Scene("1") { Name = "Evening" });
             string file = Path.Combine(TestLibrary.SetupDir, Guid.NewGuid().ToString("N") + ".rcprj");
-
-            new ProjectSave().Save(project, file);
+            RCEditDeviceAdapter device = Library.Instance.ETSDevice;
             Project loaded;
-            using (FileStream data = new FileStream(file, FileMode.Open))
+            try
             {
-                loaded = Read(data);
+                device.SetParameterValue("3", "5");
+                new ProjectSave().Save(project, file);
+                device.SetParameterValue("3", "0");
+                using (FileStream data = new FileStream(file, FileMode.Open))
+                {
+                    loaded = Read(data);
+                }
+                // ProjectSetup writes the saved parameter values back to the device.
+                TestLibrary.Call(loaded, "WriteEtsParameters");
+                Assert.Equal("5", device.DeviceParameters["3"].Value);
+            }
+            finally
+            {
+                device.SetParameterValue("3", "0");
             }
 
             Assert.False(project.Modifiers.Modified);
