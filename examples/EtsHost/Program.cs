@@ -1,6 +1,8 @@
 // Plays ETS3's part and no more: it stands in for the host program. It builds a device in the
 // stand-in ETS object model (stubs/EIBA.Interop) with the parameters and communication objects of
-// LibraryParameters.xml, hands it to the plug-in start and prints what the plug-in wrote back.
+// LibraryParameters.xml and hands it to the plug-in start, which shows the editor in plug-in
+// mode. The run ends at the helper's COM release (Marshal.ReleaseComObject), which only ETS3's
+// objects pass.
 using System;
 using System.IO;
 
@@ -37,25 +39,15 @@ namespace EtsHost
             foreach (DeviceCommunicationObject c in description.DeviceCommunicationObjects.Values)
                 device.AddCommunicationObject(c.Key, c.Number, c.Name);
 
-            bool committed;
             try
             {
-                committed = RCEdit.EtsPlugin.Edit(device, folder);
+                RCEdit.EtsPlugin.Edit(device, folder);
             }
             catch (ArgumentException e)
             {
                 // The helper releases ETS3's objects with Marshal.ReleaseComObject, which only COM objects pass.
                 Console.WriteLine("The stand-in device is no COM object: {0}", e.Message);
-                return;
             }
-            Console.WriteLine("Committed: {0}", committed);
-            if (!committed)
-                return;
-
-            foreach (DeviceParameterClass p in device.DeviceParameters)
-                Console.WriteLine("Parameter {0} {1} = {2}", p._Key, p.Name, p.Value);
-            foreach (DeviceCommunicationObjectClass c in device.VisibleDeviceCommunicationObjects)
-                Console.WriteLine("Communication object {0}: {1}", c.CommunicationObjectNumber, c.Name);
         }
     }
 }

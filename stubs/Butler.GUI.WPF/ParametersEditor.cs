@@ -97,10 +97,6 @@ namespace Butler.GUI.WPF.ParameterDialog
             {
                 TextBox box = new TextBox { IsReadOnly = readOnly };
                 box.SetBinding(TextBox.TextProperty, new Binding("Value") { Source = parameter, Mode = BindingMode.OneWay });
-                box.LostFocus += (s, e) =>
-                {
-                    if (!readOnly) parameter.Value = box.Text;
-                };
                 // The focus events are for the text rows only.
                 box.GotFocus += (s, e) =>
                 {
@@ -109,6 +105,7 @@ namespace Butler.GUI.WPF.ParameterDialog
                 };
                 box.LostFocus += (s, e) =>
                 {
+                    if (!readOnly) parameter.Value = box.Text;
                     EventHandler<DevParamNewValueEventArgs> handler = ParameterLostFocus;
                     if (handler != null) handler(this, new DevParamNewValueEventArgs(parameter, parameter.Value));
                 };

@@ -6,9 +6,7 @@ namespace EIBA.Interop.EtecDOM
 {
     public enum EtecBaseType
     {
-        None,
         Number,
-        Float,
         Enumeration,
         Text
     }

@@ -142,7 +142,7 @@ namespace Infragistics.Windows.DockManager
 
     // Child panes stacked one above the other.
     [ContentProperty("Panes")]
-    public class SplitPane : Control
+    public class SplitPane : OneChildControl
     {
         private readonly UniformGrid _root = new UniformGrid { Columns = 1 };
 
@@ -162,32 +162,10 @@ namespace Infragistics.Windows.DockManager
                     _root.Children.Add(p);
                 }
             };
-            AddVisualChild(_root);
+            SetRoot(_root);
         }
 
         public ObservableCollection<FrameworkElement> Panes { get; }
-
-        protected override int VisualChildrenCount
-        {
-            get { return 1; }
-        }
-
-        protected override Visual GetVisualChild(int index)
-        {
-            return _root;
-        }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _root.Measure(constraint);
-            return _root.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _root.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
-        }
     }
 
     public class ContentPane : HeaderedContentControl

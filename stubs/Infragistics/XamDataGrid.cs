@@ -14,7 +14,7 @@ using Infragistics.Windows.DataPresenter.Events;
 
 namespace Infragistics.Windows.DataPresenter
 {
-    public class XamDataGrid : Control
+    public class XamDataGrid : OneChildControl
     {
         private readonly Grid _table = new Grid();
         private readonly ScrollViewer _view = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
@@ -37,7 +37,7 @@ namespace Infragistics.Windows.DataPresenter
             RecordManager = new RecordManager();
             FieldLayoutSettings = new FieldLayoutSettings();
             _view.Content = _table;
-            AddVisualChild(_view);
+            SetRoot(_view);
             // Bubbling and handledEventsToo: runs after the caller's PreviewMouseDown handlers.
             AddHandler(MouseDownEvent, new MouseButtonEventHandler(OnAnyMouseDown), true);
         }
@@ -411,28 +411,6 @@ namespace Infragistics.Windows.DataPresenter
                 bool back = (Keyboard.Modifiers & ModifierKeys.Shift) != 0;
                 e.Handled = ExecuteCommand(back ? DataPresenterCommands.CellPreviousByTab : DataPresenterCommands.CellNextByTab);
             }
-        }
-
-        protected override int VisualChildrenCount
-        {
-            get { return 1; }
-        }
-
-        protected override Visual GetVisualChild(int index)
-        {
-            return _view;
-        }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _view.Measure(constraint);
-            return _view.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _view.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
         }
     }
 }

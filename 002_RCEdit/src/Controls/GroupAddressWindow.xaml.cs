@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 using Ets.Plugin.Helper.ETS;
@@ -48,12 +49,7 @@ namespace RCEdit.Controls
 
         private static List<short> GetRange(short min, short max)
         {
-            List<short> values = new List<short>();
-            for (short i = min; i <= max; i++)
-            {
-                values.Add(i);
-            }
-            return values;
+            return Enumerable.Range(min, max - min + 1).Select(i => (short)i).ToList();
         }
 
         private void chkCreate_Changed(object sender, RoutedEventArgs e)
@@ -76,11 +72,6 @@ namespace RCEdit.Controls
                 _ModifyDevice.CreateGroupAddresses = null;
             }
             DialogResult = true;
-        }
-
-        private void btnCancel_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
         }
     }
 }

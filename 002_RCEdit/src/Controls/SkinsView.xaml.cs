@@ -33,6 +33,7 @@ namespace RCEdit.Controls
                 return;
             }
 
+            string oldSkinName = Project.ActiveProject.ActiveSkinName;
             Cursor = Cursors.Wait;
             try
             {
@@ -42,6 +43,12 @@ namespace RCEdit.Controls
             finally
             {
                 Cursor = null;
+            }
+            // The skin name is saved with the project and changes the generated content.
+            if (!string.Equals(oldSkinName, Project.ActiveProject.ActiveSkinName))
+            {
+                Project.ActiveProject.Modifiers.MarkContentModified();
+                RoomControllerEditor.ComputeMemoryStatus();
             }
             ShowSkins(Project.ActiveProject.ActiveSkinName);
         }

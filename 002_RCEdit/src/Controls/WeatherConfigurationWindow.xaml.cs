@@ -46,10 +46,5 @@ namespace RCEdit.Controls
             }
             DialogResult = true;
         }
-
-        private void btnCancel_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-        }
     }
 }

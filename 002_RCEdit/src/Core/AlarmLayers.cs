@@ -28,7 +28,7 @@ namespace RCEdit.Core
             _NoAlarmTemplate = templates[0];
             _DetailTemplate = templates[1];
 
-            _UnusedLayers = Project.ActiveProject.Layers.Where(layer => groupKey.Equals(layer.GroupKey)).OrderBy(layer => layer.LayerID).ToList();
+            _UnusedLayers = Project.ActiveProject.GetLayersByGroup(groupKey).ToList();
             _NoAlarm = _UnusedLayers.FirstOrDefault(layer => _NoAlarmTemplate.Equals(layer.LayerTemplate));
             _UnusedLayers.Remove(_NoAlarm);
         }
@@ -75,10 +75,7 @@ namespace RCEdit.Core
                     _NoAlarm = null;
                 }
             }
-            foreach (Layer layer in _UnusedLayers)
-            {
-                Project.ActiveProject.Layers.Remove(layer);
-            }
+            Project.ActiveProject.DeleteLayers(_UnusedLayers);
             _UnusedLayers.Clear();
         }
 

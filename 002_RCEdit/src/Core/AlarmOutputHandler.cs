@@ -74,9 +74,9 @@ namespace RCEdit.Core
         }
 
         /// <summary>
-        /// The converted value (see AlarmAttributeSetup.ConvertValue) of the channel's alarm
-        /// parameter; a text or symbol the channel does not show (e.g. the message symbols of an
-        /// alarm) is null.
+        /// The converted value (see AlarmAttributeSetup.ConvertValue) of the channel's device
+        /// parameter name; a text or symbol parameter the channel does not have is null, a missing
+        /// number "0".
         /// </summary>
         public static string GetAlarmParameter(Channel channel, string name)
         {

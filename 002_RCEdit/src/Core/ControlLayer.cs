@@ -67,9 +67,8 @@ namespace RCEdit.Core
         }
 
         /// <summary>
-        /// "ETSParameter" compares the channel's device parameter ParameterKey with Value,
-        /// "Channel" compares the channel's parameter type and channel type value (as
-        /// Library.GetControlLayers does). Other types are not fulfilled.
+        /// "ETSParameter" compares the channel's device parameter ParameterKey with Value. Other
+        /// types are not fulfilled.
         /// </summary>
         private static bool IsFulfilled(Dependency dependency, Channel channel)
         {
@@ -81,10 +80,6 @@ namespace RCEdit.Core
             {
                 case "ETSParameter":
                     return null != dependency.Value && dependency.Value.Equals(channel.GetDevParameterValue(dependency.ParameterKey));
-                case "Channel":
-                    return null != channel.Definition
-                        && dependency.ParameterKey.Equals(channel.Definition.ParameterType)
-                        && null != dependency.Value && dependency.Value.Equals(channel.Value);
                 default:
                     return false;
             }

@@ -41,16 +41,12 @@ namespace RCEdit.Core
         }
 
         /// <summary>
-        /// Whether the given firmware can be used instead of this one: it fits the device and is
-        /// made for the same device family and type as this firmware.
+        /// Whether the given firmware can be used instead of this one (the default firmware, which
+        /// itself fits the device): it fits the device as well.
         /// </summary>
         public bool IsCompatible(Firmware firmware)
         {
-            return null != firmware
-                && null != _Header
-                && IsCompatible(firmware._Header)
-                && _Header.DeviceFamily == firmware._Header.DeviceFamily
-                && _Header.DeviceType == firmware._Header.DeviceType;
+            return null != firmware && IsCompatible(firmware._Header);
         }
 
         /// <summary>

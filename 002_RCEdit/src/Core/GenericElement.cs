@@ -24,10 +24,7 @@ namespace RCEdit.Core
         public GenericElement()
         {
             _Names = new LocalizedResource();
-            foreach (Language lang in Project.ActiveProject.Languages)
-            {
-                _Names.LinkLanguage(lang);
-            }
+            _Names.SyncLanguage(Project.ActiveProject.Languages);
         }
 
         public string Key
@@ -96,9 +93,7 @@ namespace RCEdit.Core
                 PropertyChanged(sender, e);
             }
 
-            ProjectModifiers modifiers = Project.ActiveProject.Modifiers;
-            modifiers.Modified = true;
-            modifiers.SDModified = true;
+            Project.ActiveProject.Modifiers.MarkContentModified();
         }
     }
 }

@@ -245,9 +245,7 @@ namespace RCEdit.Core
         {
             RaisePropertyChanged(propertyName);
 
-            ProjectModifiers modifiers = Project.ActiveProject.Modifiers;
-            modifiers.Modified = true;
-            modifiers.SDModified = true;
+            Project.ActiveProject.Modifiers.MarkContentModified();
         }
 
         private void RaisePropertyChanged(string propertyName)

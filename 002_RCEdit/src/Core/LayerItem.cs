@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Drawing;
 using Butler.Library.CustomLocalization;
 
 namespace RCEdit.Core
@@ -613,10 +612,6 @@ namespace RCEdit.Core
         /// </summary>
         private bool FitsOnItem(string text, SkinItemSetting settings)
         {
-            if (null == settings.Font)
-            {
-                return true;
-            }
             int x = settings.TextXOffset;
             int y = (settings.TextYOffset < 0) ? _Height + settings.TextYOffset : settings.TextYOffset;
             int width = _Width - x;
@@ -625,13 +620,7 @@ namespace RCEdit.Core
             {
                 return false;
             }
-            using (Bitmap bitmap = new Bitmap(1, 1))
-            using (Graphics g = Graphics.FromImage(bitmap))
-            using (Font font = new Font(settings.Font.FontFamily, settings.Font.FontSize, settings.Font.FontStyle))
-            {
-                SizeF size = g.MeasureString(text, font, width);
-                return size.Height <= height;
-            }
+            return Skin.MeasureText(text, settings.Font, width).Height <= height;
         }
 
         /// <summary>
@@ -645,9 +634,7 @@ namespace RCEdit.Core
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
 
-            ProjectModifiers modifiers = Project.ActiveProject.Modifiers;
-            modifiers.Modified = true;
-            modifiers.SDModified = true;
+            Project.ActiveProject.Modifiers.MarkContentModified();
         }
     }
 }

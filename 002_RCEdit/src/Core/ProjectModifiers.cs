@@ -31,6 +31,15 @@ namespace RCEdit.Core
             set { _SDModified = value; }
         }
 
+        /// <summary>
+        /// Marks unsaved changes that also put the memory card content out of date.
+        /// </summary>
+        public void MarkContentModified()
+        {
+            _Modified = true;
+            _SDModified = true;
+        }
+
         public void ResetModifiedAll()
         {
             _Modified = false;

@@ -435,27 +435,32 @@ namespace RCEdit.Core
                 return true;
             }
 
-            using (Bitmap bmp = new Bitmap(1, 1))
-            using (Graphics g = Graphics.FromImage(bmp))
+            foreach (SkinDisplaySetting display in _DisplaySettings)
             {
-                foreach (SkinDisplaySetting display in _DisplaySettings)
+                SkinItemSetting setting = display.GetSettings(ItemType.Body, ItemStyle.Button);
+                if (null == setting)
                 {
-                    SkinItemSetting setting = display.GetSettings(ItemType.Body, ItemStyle.Button);
-                    if (null == setting)
-                    {
-                        continue;
-                    }
-                    SkinFont skinFont = setting.Font;
-                    using (Font font = new Font(skinFont.FontFamily, skinFont.FontSize, skinFont.FontStyle))
-                    {
-                        if (g.MeasureString(text, font).Width > buttonWidth - setting.TextXOffset)
-                        {
-                            return false;
-                        }
-                    }
+                    continue;
+                }
+                if (MeasureText(text, setting.Font, 0).Width > buttonWidth - setting.TextXOffset)
+                {
+                    return false;
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// The size of the text drawn with the skin font, wrapped at width when width is above 0.
+        /// </summary>
+        public static SizeF MeasureText(string text, SkinFont skinFont, int width)
+        {
+            using (Bitmap bitmap = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            using (Font font = new Font(skinFont.FontFamily, skinFont.FontSize, skinFont.FontStyle))
+            {
+                return width > 0 ? g.MeasureString(text, font, width) : g.MeasureString(text, font);
+            }
         }
 
         /// <summary>

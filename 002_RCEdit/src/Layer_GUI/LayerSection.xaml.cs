@@ -490,6 +490,27 @@ namespace RCEdit.Layer_GUI
         }
 
         /// <summary>
+        /// Ends the rename started by mnuRenameLayer_Click when the name box loses the focus or
+        /// Enter is pressed in it; the typed name is written to the layer first.
+        /// </summary>
+        private void txtEditName_EndEdit(object sender, RoutedEventArgs e)
+        {
+            var keyArgs = e as KeyEventArgs;
+            if (null != keyArgs && Key.Enter != keyArgs.Key)
+            {
+                return;
+            }
+
+            var box = (TextBox)sender;
+            box.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+            var layer = box.DataContext as Layer;
+            if (null != layer)
+            {
+                layer.IsInEditMode = false;
+            }
+        }
+
+        /// <summary>
         /// Both mouse buttons come through here, so a right-click selects the item under the mouse
         /// before its menu opens. The menu is reassigned on every click: hidden sections never get
         /// Rename, and other sections get it only when the hit test yields a Layer.

@@ -46,10 +46,5 @@ namespace RCEdit.Layer_GUI
             }
             DialogResult = true;
         }
-
-        private void btnCancel_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-        }
     }
 }

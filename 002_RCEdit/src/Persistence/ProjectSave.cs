@@ -16,12 +16,14 @@ namespace RCEdit.Persistence
         private static readonly ILog log = LogManager.GetLogger(typeof(ProjectSave));
 
         /// <summary>
-        /// Save the internal project model to a file and clear its modified flag. The project is
-        /// serialized completely before the file is written, so a failure leaves an existing file
-        /// as it was.
+        /// Save the internal project model to a file and clear its modified flag. The project
+        /// takes the current device parameter values first, which ProjectLoad writes back to the
+        /// device. The project is serialized completely before the file is written, so a failure
+        /// leaves an existing file as it was.
         /// </summary>
         public void Save(Project project, string filename)
         {
+            project.ReadEtsParameters();
             using (MemoryStream data = new MemoryStream())
             {
                 Serialize(project, data);
@@ -33,7 +35,8 @@ namespace RCEdit.Persistence
         /// <summary>
         /// Save the internal project model to the user data of the device and clear its modified
         /// flag. The stream keeps what was stored before, so it is emptied first; it is flushed,
-        /// because the device data is written back on Flush, and it is left open.
+        /// because the device data is written back on Flush, and it is left open. The device
+        /// parameter values were read into the project by the commit before (BeforeCommit).
         /// </summary>
         public void SaveToDevice(Project project, Stream userData)
         {
@@ -48,12 +51,10 @@ namespace RCEdit.Persistence
 
         /// <summary>
         /// The project is stamped with the key and name of the device description first, which
-        /// ProjectLoad checks when it loads the project again, and takes the current device
-        /// parameter values, which ProjectLoad writes back to the device.
+        /// ProjectLoad checks when it loads the project again.
         /// </summary>
         private void Serialize(Project project, Stream stream)
         {
-            project.ReadEtsParameters();
             project.DeviceKey = Library.Instance.ETSDevice.Key;
             project.DeviceName = Library.Instance.ETSDevice.Name;
             try

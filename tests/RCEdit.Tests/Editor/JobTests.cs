@@ -46,7 +46,7 @@ namespace RCEdit.Tests.Editor
                     loaded = Read(data);
                 }
                 // ProjectSetup writes the saved parameter values back to the device.
-                TestLibrary.Call(loaded, "WriteEtsParameters");
+                loaded.WriteEtsParameters();
                 Assert.Equal("5", device.DeviceParameters["3"].Value);
             }
             finally
@@ -84,9 +84,9 @@ namespace RCEdit.Tests.Editor
             // What RoomControllerEditor.modifyDevice_BeforeCommit does.
             adapter.BeforeCommit += (s, e) =>
             {
-                TestLibrary.Call(project, "WriteEtsCommunicationObjects", adapter);
+                project.WriteEtsCommunicationObjects(adapter);
                 project.SynchronizeETSParameters(adapter);
-                TestLibrary.Call(project, "ReadEtsParameters");
+                project.ReadEtsParameters();
             };
             Library.Instance.ETSDevice.SetParameterValue("6", "1");
             try

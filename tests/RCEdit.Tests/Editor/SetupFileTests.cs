@@ -12,7 +12,7 @@ namespace RCEdit.Tests.Editor
         public void ShippedFileGivesItsValues()
         {
             AppConfig config = new AppConfig();
-            config.Load(Path.Combine(TestLibrary.BaseDir, "RCEdit"));
+            config.Load(TestLibrary.BaseDir);
 
             Assert.Equal("|ApplicationData|\\RCEdit", config.RootOutputDirectory);
             Assert.Equal("|ApplicationData|\\RCEdit\\Skins", config.UnpackedSkinsFolder);
@@ -39,10 +39,15 @@ namespace RCEdit.Tests.Editor
     {
         static Skin LoadShipped(bool fromArchive)
         {
-            Skin skin = fromArchive
-                ? new Skin("Default", Path.Combine(TestLibrary.SetupDir, "Skins", "Default.skin"), Path.Combine(TestLibrary.SetupDir, "Temp", Guid.NewGuid().ToString("N")))
-                : new Skin("Default", Path.Combine(TestLibrary.BaseDir, "skins", "Default"));
+            string folder = Path.Combine(TestLibrary.SetupDir, "Temp", Guid.NewGuid().ToString("N"));
+            Skin skin = new Skin("Default", Path.Combine(TestLibrary.BaseDir, "Skins", "Default.skin"), folder);
             skin.Load();
+            if (!fromArchive)
+            {
+                // A skin folder as the archive unpacks to.
+                skin = new Skin("Default", folder);
+                skin.Load();
+            }
             return skin;
         }
 
@@ -82,7 +87,7 @@ namespace RCEdit.Tests.Editor
         public void ShippedFirmwareFitsTheDevice()
         {
             FirmwareHeader header;
-            Assert.True(new FirmwarePacker().TryReadHeader(Path.Combine(TestLibrary.BaseDir, "RCEdit", "Input", "Firmware", "rc-firmware.fw"), out header));
+            Assert.True(new FirmwarePacker().TryReadHeader(Path.Combine(TestLibrary.BaseDir, "Input", "Firmware", "rc-firmware.fw"), out header));
 
             Assert.True(Firmware.IsCompatible(header));
             header.DeviceType = (DeviceType)2;

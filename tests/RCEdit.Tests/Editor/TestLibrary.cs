@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Reflection;
 using System.Xml;
 using Butler.Library.CustomLocalization;
@@ -18,7 +17,7 @@ namespace RCEdit.Tests.Editor
     static class TestLibrary
     {
         public static readonly string BaseDir = AppDomain.CurrentDomain.BaseDirectory;
-        public static readonly string SetupDir = Path.Combine(Path.GetTempPath(), "rcedit-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string SetupDir = Path.Combine(BaseDir, "setup");
         static bool loaded;
 
         public static void Load()
@@ -26,11 +25,11 @@ namespace RCEdit.Tests.Editor
             if (loaded) return;
             loaded = true;
             Helper.EtsHost.RegisterSplashListener();
-            Directory.CreateDirectory(Path.Combine(SetupDir, "Skins"));
-            File.WriteAllText(Path.Combine(SetupDir, "AppConfig.xml"), File.ReadAllText(Path.Combine(BaseDir, "RCEdit", "AppConfig.xml"))
+            if (Directory.Exists(SetupDir)) Directory.Delete(SetupDir, true);
+            Directory.CreateDirectory(SetupDir);
+            File.WriteAllText(Path.Combine(SetupDir, "AppConfig.xml"), File.ReadAllText(Path.Combine(BaseDir, "AppConfig.xml"))
                 .Replace("|ApplicationData|\\RCEdit<", "Output<"));
-            File.Copy(Path.Combine(BaseDir, "RCEdit", "log4net-config.xml"), Path.Combine(SetupDir, "log4net-config.xml"));
-            ZipFile.CreateFromDirectory(Path.Combine(BaseDir, "skins", "Default"), Path.Combine(SetupDir, "Skins", "Default.skin"));
+            File.Copy(Path.Combine(BaseDir, "log4net-config.xml"), Path.Combine(SetupDir, "log4net-config.xml"));
             WorkspaceOptions.Instance.Culture = new CultureInfo("en");
             WorkspaceOptions.Instance.Language = "en";
             WorkspaceOptions.Instance.WeatherDisplayInfo = "";
@@ -40,7 +39,7 @@ namespace RCEdit.Tests.Editor
 
             Library.ClearInstance();
             LibraryLoad loader = new LibraryLoad();
-            Run(loader, "LoadSkins", Path.Combine(SetupDir, "Skins"));
+            Run(loader, "LoadSkins", Path.Combine(BaseDir, "Skins"));
             Library.Instance.ETSDevice = new RCEditDeviceAdapter();
             Library.Instance.ETSDevice.Load(Path.Combine(BaseDir, "LibraryParameters.xml"), "en");
             Library.Instance.ETSDevice.CacheParameterValues();
@@ -92,7 +91,7 @@ namespace RCEdit.Tests.Editor
             layer.LayerGuiPosition = 0;
             project.Layers.Add(layer);
             project.ReassignTargetLayer();
-            Call(project, "SyncronyzeDependencyParameters");
+            project.SyncronyzeDependencyParameters();
             project.IndicatorETSProgrammingRequired = true;
             project.IndicatorSDcardProgrammingRequired = true;
             return project;
@@ -106,22 +105,17 @@ namespace RCEdit.Tests.Editor
             return language;
         }
 
-        // Calls a member the program reaches from inside its own assembly (internal or private).
-        public static object Call(object target, string name, params object[] args)
+        // Calls one of LibraryLoad's private loaders.
+        static void Run(LibraryLoad loader, string name, params object[] args)
         {
             try
             {
-                return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+                typeof(LibraryLoad).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(loader, args);
             }
             catch (TargetInvocationException e)
             {
                 throw e.InnerException;
             }
-        }
-
-        static void Run(LibraryLoad loader, string name, params object[] args)
-        {
-            Call(loader, name, args);
         }
     }
 }
