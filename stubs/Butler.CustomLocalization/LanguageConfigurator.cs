@@ -1,4 +1,4 @@
-// Stand-in for the Butler.CustomLocalization.GUI LanguageConfigurator used by RCEdit: toggles and adds project languages.
+// Stand-in for the Butler.CustomLocalization.GUI LanguageConfigurator used by RCEdit: toggles, adds and removes project languages.
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -64,7 +64,17 @@ namespace Butler.CustomLocalization.GUI
                     target.IsActive = true == box.IsChecked;
                     OnItemUpdated();
                 };
-                _Rows.Children.Add(box);
+                Button remove = new Button { Content = "Remove" };
+                remove.Click += (s, e) =>
+                {
+                    _Languages.Remove(target);
+                    OnItemUpdated();
+                };
+                DockPanel.SetDock(remove, Dock.Right);
+                DockPanel row = new DockPanel();
+                row.Children.Add(remove);
+                row.Children.Add(box);
+                _Rows.Children.Add(row);
             }
         }
 

@@ -1,6 +1,7 @@
-// Stand-in for the Butler.CustomLocalization.GUI LanguageEditor used by RCEdit: one text box per language of Names.
+// Stand-in for the Butler.CustomLocalization.GUI LanguageEditor used by RCEdit: one text box per active language of Languages, editing Names.
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Controls;
 using Butler.Library.CustomLocalization;
 
@@ -57,32 +58,22 @@ namespace Butler.CustomLocalization.GUI
         private void Rebuild()
         {
             _Rows.Children.Clear();
-            if (null == _Names)
+            LocalizedResource names = _Names;
+            if (null == names || null == _Languages)
                 return;
-            foreach (LocalizedItem item in _Names)
+            foreach (Language lang in _Languages)
             {
-                string label = item.LanguageKey;
-                if (null != _Languages)
-                {
-                    Language lang = null;
-                    foreach (Language l in _Languages)
-                        if (l.Id == item.LanguageKey)
-                            lang = l;
-                    if (null != lang && !lang.IsActive)
-                        continue;
-                    if (null != lang)
-                        label = lang.DisplayName;
-                }
-
-                TextBlock name = new TextBlock { Text = label, Width = 100 };
+                if (!lang.IsActive)
+                    continue;
+                string id = lang.Id;
+                TextBlock name = new TextBlock { Text = lang.DisplayName, Width = 100 };
                 DockPanel.SetDock(name, Dock.Left);
-                TextBox box = new TextBox { Text = item.Value, MaxLength = _MaxLength };
-                LocalizedItem target = item;
+                TextBox box = new TextBox { Text = names.GetString(id), MaxLength = _MaxLength };
                 box.TextChanged += (s, e) =>
                 {
-                    target.Value = box.Text;
+                    names.SetString(id, box.Text);
                     if (null != ItemUpdated)
-                        ItemUpdated(this, new ItemUpdatedEventArgs(target));
+                        ItemUpdated(this, new ItemUpdatedEventArgs(names.First(i => i.LanguageKey == id)));
                 };
                 DockPanel row = new DockPanel();
                 row.Children.Add(name);

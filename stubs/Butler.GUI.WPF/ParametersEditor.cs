@@ -1,6 +1,7 @@
 // Stand-in for the Butler.GUI.WPF ParametersEditor used by RCEdit: one label + text box/combo box row per visible parameter of a TopParameter.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
@@ -18,11 +19,15 @@ namespace Butler.GUI.WPF.ParameterDialog
         private readonly StackPanel rows = new StackPanel();
         private TopParameter shown;
 
+        private bool displayTypeMapping;
+
         public ParametersEditor()
         {
-            ReadOnlyTarget = new List<string>();
+            ReadOnlyTarget = new ObservableCollection<string>();
+            ReadOnlyTarget.CollectionChanged += delegate { Fill(); };
             SymbolMapping = new Dictionary<string, string>();
-            TypeMapping = new Dictionary<string, string>();
+            TypeMapping = new TypeMappingDictionary();
+            TypeMapping.Added += delegate { Fill(); };
             Content = new ScrollViewer { Content = rows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
         }
 
@@ -30,17 +35,22 @@ namespace Butler.GUI.WPF.ParameterDialog
         public event EventHandler<DevParamNewValueEventArgs> ParameterLostFocus;
         public event EventHandler ExitOnTab;
 
-        // Shows the TypeMapping icon of each parameter's Target.
-        public bool DisplayTypeMapping { get; set; }
+        // Shows the TypeMapping icon of each parameter's Target. The rows follow this setting, ReadOnlyTarget
+        // and TypeMapping whenever they change.
+        public bool DisplayTypeMapping
+        {
+            get { return displayTypeMapping; }
+            set { displayTypeMapping = value; Fill(); }
+        }
 
         // Parameters whose Target is listed here cannot be edited.
-        public List<string> ReadOnlyTarget { get; private set; }
+        public ObservableCollection<string> ReadOnlyTarget { get; private set; }
 
         // Symbol key -> image path.
         public Dictionary<string, string> SymbolMapping { get; private set; }
 
         // Target -> image path, e.g. "ets" -> "/Skin;component/Resources/Images/param_ets.png".
-        public Dictionary<string, string> TypeMapping { get; private set; }
+        public TypeMappingDictionary TypeMapping { get; private set; }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
@@ -126,6 +136,18 @@ namespace Butler.GUI.WPF.ParameterDialog
                 e.Handled = true;
                 handler(this, EventArgs.Empty);
             }
+        }
+    }
+
+    // Reports each mapping added, so that the editor's rows show it.
+    public class TypeMappingDictionary : Dictionary<string, string>
+    {
+        public event EventHandler Added;
+
+        public new void Add(string target, string image)
+        {
+            base.Add(target, image);
+            if (Added != null) Added(this, EventArgs.Empty);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the converter's ConfigEncoder used by RCEdit: the configuration id kept in an ETS parameter and in rcconfig.bin.
 // Encoding: 12 hex digits "FFTTAAIIBBBB" = family, device type, major, minor (one byte each) and build (two bytes);
-// shorter strings read as if padded with leading zeros.
+// shorter strings, the empty one included, read as if padded with leading zeros.
 using System;
 
 namespace IconConverter
@@ -33,7 +33,8 @@ namespace IconConverter
 
         public void FromETSParameterString(string value)
         {
-            ulong v = Convert.ToUInt64(value.Trim(), 16);
+            string digits = value.Trim();
+            ulong v = 0 == digits.Length ? 0 : Convert.ToUInt64(digits, 16);
             _family = (DeviceFamily)(byte)(v >> 40);
             _type = (DeviceType)(byte)(v >> 32);
             _major = (byte)(v >> 24);

@@ -1,4 +1,4 @@
-/* Stand-in for the Windows User32.dll calls of Ets3Helper (RegisterWindowMessageA, SendMessageA), built as libUser32.so for Mono. */
+/* Stand-in for the Windows User32.dll calls of Ets3Helper (RegisterWindowMessageA), built as libUser32.so for Mono. */
 #include <string.h>
 
 #define MAX_MESSAGES 64
@@ -20,10 +20,4 @@ unsigned int RegisterWindowMessageA(const char *name)
         return 0;
     strncpy(names[count], name, NAME_LENGTH - 1);
     return 0xC000 + count++;
-}
-
-/* No windows here: every message goes unanswered. */
-int SendMessageA(void *hwnd, int message, int wparam, int lparam)
-{
-    return 0;
 }

@@ -37,6 +37,8 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
             root.Children.Add(list);
             root.Children.Add(new ScrollViewer { Content = details });
             Content = root;
+            // Channel programs (a channel, and its values per interval) are offered besides the categories asked for.
+            GetSchedulerCategory("Channel");
         }
 
         public ObservableCollection<SchedulerScenario> Scenarios
@@ -120,7 +122,8 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
             details.Children.Add(week);
             object known = s.Intervals.Select(i => i.Value).FirstOrDefault(v => v != null) ?? (c == null ? null :
                 c.DefaultIntervalValue ?? c.TemplateNewScenario.Intervals.Select(i => i.Value).FirstOrDefault(v => v != null));
-            Type valueType = known != null ? known.GetType() : referenceType != named ? named : null;
+            // Where the reference is the named type, the values are of the type named like the category with "Value".
+            Type valueType = known != null ? known.GetType() : referenceType != named ? named : EditorManager.FindEditedType(s.Category + "Value");
             foreach (SchedulerInterval interval in s.Intervals)
             {
                 SchedulerInterval i = interval;
