@@ -7,7 +7,6 @@ namespace EIBA.Interop.EtecDOM
     public enum EtecBaseType
     {
         Number,
-        Enumeration,
         Text
     }
 

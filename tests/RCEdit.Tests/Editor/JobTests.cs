@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
+using System.Reflection;
 using EIBA.Interop.EtecDOM;
 using Ets.Plugin.Helper;
 using Ets.Plugin.Helper.ETS;
@@ -15,13 +15,25 @@ namespace RCEdit.Tests.Editor
     [Collection("Editor")]
     public class ProjectFileTests
     {
-        // The deserialisation of ProjectLoad.Load and LoadProjectFromDevice; ProjectSetup, which
-        // follows it, names WPF's MessageBox.
-        internal static Project Read(Stream data)
+        // A ProjectLoad read as far as Mono allows: ProjectSetup, which follows the deserialisation,
+        // names WPF's MessageBox, so Mono stops at its call. Its steps that name no WPF type then set
+        // up the project the loader read.
+        internal static Project Read(Action<ProjectLoad> read)
         {
-            BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Binder = new FormatterBinder();
-            return (Project)formatter.Deserialize(data);
+            ProjectLoad loader = new ProjectLoad();
+            Exception stop = Record.Exception(() => read(loader));
+            Assert.True(stop is FileNotFoundException, Convert.ToString(stop));
+            Project project = (Project)typeof(ProjectLoad).GetField("_Project", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(loader);
+            project.InitCheck();
+            project.AssignLanguages();
+            foreach (string step in new[] { "SyncChannels", "SyncLayers" })
+            {
+                typeof(ProjectLoad).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(loader, new object[] { project });
+            }
+            project.WriteEtsParameters();
+            project.SyncronyzeDependencyParameters();
+            project.SyncConfigEncoder();
+            return project;
         }
 
         [Fact]
@@ -38,23 +50,23 @@ namespace RCEdit.Tests.Editor
             Project loaded;
             try
             {
-                device.SetParameterValue("3", "5");
+                // Standalone, the configuration id is empty; the weather display is an enumeration.
+                device.SetParameterValue("2", "");
+                device.SetParameterValue("6", "1");
+                project.ActiveLanguage = "de";
                 new ProjectSave().Save(project, file);
-                device.SetParameterValue("3", "0");
-                using (FileStream data = new FileStream(file, FileMode.Open))
-                {
-                    loaded = Read(data);
-                }
+                Assert.False(project.Modifiers.Modified);
+                device.SetParameterValue("6", "0");
+                project.ActiveLanguage = "en";
+                loaded = Read(loader => loader.Load(file));
                 // ProjectSetup writes the saved parameter values back to the device.
-                loaded.WriteEtsParameters();
-                Assert.Equal("5", device.DeviceParameters["3"].Value);
+                Assert.Equal("1", device.DeviceParameters["6"].Value);
             }
             finally
             {
-                device.SetParameterValue("3", "0");
+                device.SetParameterValue("6", "0");
             }
 
-            Assert.False(project.Modifiers.Modified);
             Assert.Equal(Library.Instance.ETSDevice.Key, loaded.DeviceKey);
             Assert.Equal(new[] { "en", "de" }, loaded.Languages.Select(l => l.Id));
             Assert.Equal("Kitchen", loaded.Channels[0].GetName("en"));
@@ -78,7 +90,7 @@ namespace RCEdit.Tests.Editor
             project.EtsDeviceCommunicationObjects.Add(new CommunicationObject("11") { Name = "Kitchen light" });
             DeviceClass device = Helper.EtsHost.NewDevice();
             DeviceParameterClass configId = device.AddParameter("2", "ConfigID", new UIParameterClass(EtecBaseType.Text, false), "");
-            DeviceParameterClass weather = device.AddParameter("6", "WeatherDisplay", new UIParameterClass(EtecBaseType.Enumeration, false), 0m);
+            DeviceParameterClass weather = device.AddParameter("6", "WeatherDisplay", new UIParameterClass(EtecBaseType.Number, false), 0m);
             device.AddCommunicationObject("11", 11, "Channel 1 Switching");
             Ets3DeviceAdapter adapter = new Ets3DeviceAdapter(device);
             // What RoomControllerEditor.modifyDevice_BeforeCommit does.
@@ -108,7 +120,7 @@ namespace RCEdit.Tests.Editor
             // What RoomControllerEditor.modifyDevice_AfterCommit does.
             project.EtsDeviceCommunicationObjects.Clear();
             new ProjectSave().SaveToDevice(project, adapter.UserData);
-            Project loaded = ProjectFileTests.Read(new MemoryStream(device.ReadExtData("4A01EB74-BE38-47f3-A5F4-15EB0D796EE0")));
+            Project loaded = ProjectFileTests.Read(loader => loader.LoadProjectFromDevice(new Ets3DeviceAdapter(device).UserData));
 
             Assert.Equal("RC-1", loaded.DeviceKey);
             Assert.Equal("Home", loaded.Layers.Single().LayerTemplate);

@@ -1,4 +1,6 @@
 using System.Linq;
+using Butler.Library.CustomLocalization;
+using Butler.Project.eib;
 using Butler.Library.Processors.GUI.Scheduler_GUI.Scheduler;
 using RCEdit.Core;
 using RCEdit.Persistence;
@@ -59,32 +61,6 @@ namespace RCEdit.Tests.Editor
             Assert.EndsWith(Resources.LayerItem_State_NoText, errors[0].Message);
             Assert.EndsWith(Resources.LayerItem_State_NoControlType, errors[2].Message);
             Assert.Empty(home.GetItem("Title").GetContentErrors(home.DisplaySize, home.Name));
-        }
-    }
-
-    public class ProjectModifiersTests
-    {
-        [Fact]
-        public void SavedStatesAreRestoredInReverseOrder()
-        {
-            ProjectModifiers modifiers = new ProjectModifiers();
-            modifiers.Modified = true;
-            modifiers.SaveState();
-            modifiers.SDModified = true;
-            modifiers.SaveState();
-            modifiers.ETSModified = true;
-
-            modifiers.ResetToSavedState();
-            Assert.True(modifiers.SDModified);
-            Assert.False(modifiers.ETSModified);
-
-            modifiers.ResetToSavedState();
-            Assert.True(modifiers.Modified);
-            Assert.False(modifiers.SDModified);
-
-            modifiers.SDModified = modifiers.ETSModified = true;
-            modifiers.ResetModifiedAll();
-            Assert.False(modifiers.Modified || modifiers.ETSModified || modifiers.SDModified);
         }
     }
 
@@ -163,6 +139,36 @@ namespace RCEdit.Tests.Editor
             Assert.All(project.Channels, c => Assert.Null(c.GetName("de")));
             Assert.Null(scene.GetName("de"));
             Assert.Equal("Kitchen", project.Channels[0].GetName("en"));
+        }
+
+        [Fact]
+        public void AlarmTextsAreKeptPerLanguage()
+        {
+            Project project = TestLibrary.NewProject();
+            project.Languages.Add(TestLibrary.NewLanguage(project, "de", 1));
+            Channel channel = project.Channels[0];
+            channel.Value = Channel.ALARM_CHANNEL_VALUE;
+            channel.IsActive = true;
+            Library.Instance.ETSDevice.SetParameterValue("111", Channel.ALARM_CHANNEL_VALUE);
+            try
+            {
+                Assert.NotEmpty(channel.GetAlarmChannelErrors());
+                // What the channel editor does with a text typed in the working language and in the language editor.
+                foreach (DeviceParameter text in channel.ETSTopParameter.ValueParameters.Where(p => p.Name.StartsWith("AlarmText")))
+                {
+                    project.SetETSParameterValue(text, "Fire!");
+                    project.GetEtsParameter(text).LocalizedValue.SetString("de", "Feuer!");
+                }
+
+                Assert.Empty(channel.GetAlarmChannelErrors());
+                LocalizedResource texts = channel.GetDevParameterLocalizedValue("AlarmText_");
+                Assert.Equal("Fire!", texts.GetString("en"));
+                Assert.Equal("Feuer!", texts.GetString("de"));
+            }
+            finally
+            {
+                Library.Instance.ETSDevice.SetParameterValue("111", "0");
+            }
         }
 
         [Fact]

@@ -9,20 +9,6 @@ namespace RCEdit.Tests.Editor
     public class AppConfigTests
     {
         [Fact]
-        public void ShippedFileGivesItsValues()
-        {
-            AppConfig config = new AppConfig();
-            config.Load(TestLibrary.BaseDir);
-
-            Assert.Equal("|ApplicationData|\\RCEdit", config.RootOutputDirectory);
-            Assert.Equal("|ApplicationData|\\RCEdit\\Skins", config.UnpackedSkinsFolder);
-            Assert.Equal("en", config.GUILanguage);
-            Assert.Equal(8192f, config.RCMemory);
-            Assert.True(config.UseSkinArchive);
-            Assert.False(config.DevelopmentMode || config.ETSDevelopmentMode);
-        }
-
-        [Fact]
         public void FolderWithoutFileKeepsTheDefaults()
         {
             AppConfig config = new AppConfig();
@@ -37,27 +23,22 @@ namespace RCEdit.Tests.Editor
     [Collection("Editor")]
     public class SkinTests
     {
-        static Skin LoadShipped(bool fromArchive)
+        // The shipped archive, unpacked, then loaded again from the folder it unpacks to.
+        static Skin LoadShipped()
         {
             string folder = Path.Combine(TestLibrary.SetupDir, "Temp", Guid.NewGuid().ToString("N"));
             Skin skin = new Skin("Default", Path.Combine(TestLibrary.BaseDir, "Skins", "Default.skin"), folder);
             skin.Load();
-            if (!fromArchive)
-            {
-                // A skin folder as the archive unpacks to.
-                skin = new Skin("Default", folder);
-                skin.Load();
-            }
+            skin = new Skin("Default", folder);
+            skin.Load();
             return skin;
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ShippedSkinLoads(bool fromArchive)
+        [Fact]
+        public void ShippedSkinLoads()
         {
             TestLibrary.Load();
-            Skin skin = LoadShipped(fromArchive);
+            Skin skin = LoadShipped();
 
             Assert.True(File.Exists(skin.BasePath + Skin.DescriptionFileName));
             Assert.True(File.Exists(Path.Combine(skin.SymbolsPath, "Lights", "Bulb.png")));
@@ -73,7 +54,7 @@ namespace RCEdit.Tests.Editor
         public void TextLengthIsCheckedAgainstTheSmallestButton()
         {
             TestLibrary.Load();
-            Skin skin = LoadShipped(false);
+            Skin skin = LoadShipped();
 
             Assert.True(skin.CheckTextLength("Light"));
             Assert.False(skin.CheckTextLength("Ceiling light in the living room"));

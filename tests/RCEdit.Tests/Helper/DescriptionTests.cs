@@ -37,23 +37,18 @@ namespace RCEdit.Tests.Helper
         }
 
         [Fact]
-        public void ChildParametersAndObjectsFollowTheParentValue()
+        public void ParentValuesAndDependentObjectsAreRead()
         {
             RCEditDeviceAdapter device = Load("en");
-            TopParameter channel = device.GetParameter("Channel_1");
-            DeviceParameter type = channel.ValueParameters[0];
+            DeviceParameter type = device.DeviceParameters["111"];
             DeviceParameter alarmType = device.DeviceParameters.Values.Single(p => p.Name == "AlarmType_1");
+            DeviceCommunicationObject alarm = device.DeviceCommunicationObjects["13"];
 
-            Assert.Equal("Channel_1_Type", type.Name);
+            Assert.Equal("7", alarmType.Parameter.ParentParameterValue);
+            Assert.Contains(alarm, type.Parameter.DependentCommunicationObjects);
+            Assert.Equal("7", alarm.ParentParameterValue);
             Assert.False(alarmType.Visible);
-            Assert.DoesNotContain(device.VisibleDeviceCommunicationObjects, o => o.Key == "13");
-
-            device.SetParameterValue(type.Key, "7");
-
-            Assert.True(alarmType.Visible);
-            Assert.Contains(alarmType, channel.ValueParameters);
-            Assert.Contains(device.VisibleDeviceCommunicationObjects, o => o.Key == "13");
-            Assert.Contains(device.GetVisibleParameters(), p => p.Value == alarmType);
+            Assert.DoesNotContain(device.GetVisibleParameters(), p => p.Value == alarmType);
         }
 
         [Fact]

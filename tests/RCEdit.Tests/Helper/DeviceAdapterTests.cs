@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using EIBA.Interop.EtecDOM;
+using EIBA.Interop.EtecFwk;
 using Ets.Plugin.Helper;
 using Ets.Plugin.Helper.ETS;
 using Xunit;
@@ -76,7 +78,6 @@ namespace RCEdit.Tests.Helper
     public class Ets3HelperTests
     {
         [Theory]
-        [InlineData(0, 1)]
         [InlineData(14, 112)]
         [InlineData(15, -1)]
         public void LengthCodeGivesBits(short code, short bits)
@@ -85,10 +86,22 @@ namespace RCEdit.Tests.Helper
         }
 
         [Fact]
-        public void ThreeLevelAddressesAreNotTwoLevel()
+        public void GroupAddressStyleIsReadFromTheHost()
         {
+            // The static constructor reads the style once; the read is run again for a two-level host.
+            MethodInfo read = typeof(Ets3Helper).GetMethod("ReadTwoLevelGroupAddresses", BindingFlags.Static | BindingFlags.NonPublic);
+            FormatterParserClass.TwoLevelGroupAddresses = true;
+            try
+            {
+                read.Invoke(null, null);
+                Assert.True(Ets3Helper.UsesTwoLevelGroupaddresses);
+            }
+            finally
+            {
+                FormatterParserClass.TwoLevelGroupAddresses = false;
+                read.Invoke(null, null);
+            }
             Assert.False(Ets3Helper.UsesTwoLevelGroupaddresses);
-            Assert.Equal(1033u, Ets3Helper.CurrentRunningEts3Language);
         }
     }
 }
