@@ -48,7 +48,9 @@ namespace RCEdit
                 // clears the communication objects that BeforeCommit writes.
                 window.Closing += delegate(object sender, CancelEventArgs e)
                 {
-                    if (!editor.ProjectModified && !WorkspaceOptions.EtsWarning && !WorkspaceOptions.SDCardWarning)
+                    // An imported project has still to be written to the device (ETSModified).
+                    if (!editor.ProjectModified && !Project.ActiveProject.Modifiers.ETSModified
+                        && !WorkspaceOptions.EtsWarning && !WorkspaceOptions.SDCardWarning)
                         return;
 
                     switch (MessageBox.Show(window, Properties.Resources.Question_CommitChanges,

@@ -305,6 +305,9 @@ namespace RCEdit
             if (IsFirstRunAfterLoad)
             {
                 this.Cursor = Cursors.Wait;
+                // A new project raises no ProjectLoaded, so its first memory run starts here.
+                if (!memoryCalculator.IsBusy)
+                    ComputeMemoryStatus();
             }
             else
             {
@@ -624,6 +627,7 @@ namespace RCEdit
                         //If SD card indicator is on the only thing to clear is this. This flag will clear just the SD card flag 
                         Project.ActiveProject.IndicatorSDcardProgrammingRequired = false;
                         Project.ActiveProject.Modifiers.SDModified = false;
+                        WorkspaceOptions.Instance.ResetParametersStatus(ParameterTargetType.sdcard);
                         System.Windows.MessageBox.Show(msg, RCEdit.Properties.Resources.Title_Generate_OK, 
                             MessageBoxButton.OK, generator.IsDataCopiedToSDcard ? MessageBoxImage.Information : MessageBoxImage.Warning);
 
@@ -758,6 +762,8 @@ namespace RCEdit
             // The scheduler is rebound only if its tab has been loaded. Otherwise
             // ctrlScheduler_Loaded binds it later.
             Project.ActiveProject = e.Project;
+            // The parameter snapshot is taken against the loaded project.
+            WorkspaceOptions.Instance.ResetParametersStatus();
 
             InitLanguageListControl();
 

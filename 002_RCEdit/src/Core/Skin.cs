@@ -15,7 +15,8 @@ namespace RCEdit.Core
     /// settings per display size. Its folder holds the description file skin.xml, the pictures it
     /// names (paths relative to the folder) and Symbols/&lt;category&gt;/&lt;picture&gt;.
     /// Symbol names a WPF type (BitmapImage), so Load only lists the symbol files; the Symbol
-    /// objects are made on first use, and their pictures when Symbols is read (symbol viewer).
+    /// objects are made on first use, and their pictures when Symbols is read (symbol viewer) or
+    /// when a symbol is attached to an item or control layer.
     /// </summary>
     public class Skin
     {
@@ -478,7 +479,7 @@ namespace RCEdit.Core
                 {
                     if (!string.IsNullOrEmpty(item.SymbolFileName))
                     {
-                        item.Symbol = FindSymbol(item.SymbolFileName);
+                        item.Symbol = CreatePicture(FindSymbol(item.SymbolFileName));
                     }
                 }
             }
@@ -497,7 +498,7 @@ namespace RCEdit.Core
             {
                 if (!string.IsNullOrEmpty(controlLayer.SymbolFileName))
                 {
-                    controlLayer.Symbol = FindSymbol(controlLayer.SymbolFileName);
+                    controlLayer.Symbol = CreatePicture(FindSymbol(controlLayer.SymbolFileName));
                 }
             }
         }
@@ -551,11 +552,21 @@ namespace RCEdit.Core
         {
             foreach (Symbol symbol in GetSymbolList())
             {
-                if (null == symbol.Picture)
-                {
-                    symbol.Picture = new BitmapImage(new Uri(SymbolsPath + symbol.FileName));
-                }
+                CreatePicture(symbol);
             }
+        }
+
+        /// <summary>
+        /// give the symbol its picture if it has none yet
+        /// </summary>
+        /// <returns>the symbol (null stays null)</returns>
+        private Symbol CreatePicture(Symbol symbol)
+        {
+            if (null != symbol && null == symbol.Picture)
+            {
+                symbol.Picture = new BitmapImage(new Uri(SymbolsPath + symbol.FileName));
+            }
+            return symbol;
         }
 
         private SkinBackgroundImage ReadBackground(XmlElement node)

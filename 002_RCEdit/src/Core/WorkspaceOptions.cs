@@ -205,8 +205,8 @@ namespace RCEdit.Core
             {
                 throw new ArgumentNullException("Project is null!");    
             }
-            // Cleared first so that, if loading fails below, the project is left with no skin
-            // rather than a stale one.
+            // Cleared first; if loading fails below, the project gets the earlier active skin
+            // back (see the catch).
             project.ActiveSkin = null;
 
             string skinName = Library.Instance.CheckSkinName(newSkinName);
@@ -272,6 +272,7 @@ namespace RCEdit.Core
                 {
                     // Load errors are shown to the user and swallowed; ActiveSkin and the
                     // project's skin keep their earlier values.
+                    activeSkin = ActiveSkin;
                     string text = string.Format(Properties.Resources.Error_Skin_Load, skinName) + "\n\n" + e.Message;
                     if(null != e.InnerException)
                     {
@@ -659,7 +660,7 @@ namespace RCEdit.Core
 
         private void ProjectLoad_ProjectLoaded(object sender, Persistence.ProjectEventArgs e)
         {
-            ResetParametersStatus();
+
         }
     }
 }

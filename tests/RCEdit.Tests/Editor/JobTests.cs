@@ -160,10 +160,11 @@ namespace RCEdit.Tests.Editor
     public class ParameterStatusTests
     {
         [Fact]
-        public void SdcardWarningOnlyAfterAVisibleParameterChanged()
+        public void SdcardWarningFromAChangedParameterUntilTheCardIsWritten()
         {
             Project project = TestLibrary.NewProject();
-            ProjectLoad.OnProjectLoaded(new ProjectEventArgs(project));
+            // What RoomControllerEditor does once a project is active.
+            WorkspaceOptions.Instance.ResetParametersStatus();
             List<ParameterTargetType> sdcard = new List<ParameterTargetType> { ParameterTargetType.sdcard };
             List<WarnUserEventArgs> warnings = new List<WarnUserEventArgs>();
             // The snapshot also starts a poll that warns from its own thread (other sender).
@@ -177,6 +178,12 @@ namespace RCEdit.Tests.Editor
                 Assert.True(Library.Instance.ETSDevice.DeviceParameters["3"].Visible);
                 Library.Instance.ETSDevice.SetParameterValue("3", "5");
                 WorkspaceOptions.Instance.CheckParameterStatus(sdcard, false);
+                Assert.Equal(ParameterTargetType.sdcard, warnings.Single().WarnType);
+                Assert.True(warnings.Single().IsActive);
+
+                // What a written card does: a new sdcard snapshot clears the warning.
+                WorkspaceOptions.Instance.ResetParametersStatus(ParameterTargetType.sdcard);
+                WorkspaceOptions.Instance.CheckParameterStatus(sdcard, false);
             }
             finally
             {
@@ -184,9 +191,8 @@ namespace RCEdit.Tests.Editor
                 Library.Instance.ETSDevice.SetParameterValue("3", "0");
             }
 
-            WarnUserEventArgs warning = warnings.Single();
-            Assert.Equal(ParameterTargetType.sdcard, warning.WarnType);
-            Assert.True(warning.IsActive);
+            Assert.Equal(2, warnings.Count);
+            Assert.False(warnings[1].IsActive);
         }
     }
 }
