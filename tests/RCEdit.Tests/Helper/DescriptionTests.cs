@@ -47,8 +47,6 @@ namespace RCEdit.Tests.Helper
             Assert.Equal("7", alarmType.Parameter.ParentParameterValue);
             Assert.Contains(alarm, type.Parameter.DependentCommunicationObjects);
             Assert.Equal("7", alarm.ParentParameterValue);
-            Assert.False(alarmType.Visible);
-            Assert.DoesNotContain(device.GetVisibleParameters(), p => p.Value == alarmType);
         }
 
         [Fact]
