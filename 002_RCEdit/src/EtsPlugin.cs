@@ -48,8 +48,10 @@ namespace RCEdit
                 // clears the communication objects that BeforeCommit writes.
                 window.Closing += delegate(object sender, CancelEventArgs e)
                 {
-                    // An imported project has still to be written to the device (ETSModified).
+                    // An imported project has still to be written to the device (ETSModified), and
+                    // chosen group addresses are made by the commit.
                     if (!editor.ProjectModified && !Project.ActiveProject.Modifiers.ETSModified
+                        && null == adapter.CreateGroupAddresses
                         && !WorkspaceOptions.EtsWarning && !WorkspaceOptions.SDCardWarning)
                         return;
 

@@ -32,7 +32,7 @@ namespace EtsHost
             foreach (Butler.Project.eib.DeviceParameter p in description.DeviceParameters.Values)
             {
                 ParameterBaseType type = p.Parameter.ParamType.BaseType;
-                bool text = type == ParameterBaseType.Text || type == ParameterBaseType.String || type == ParameterBaseType.POINTER;
+                bool text = type == ParameterBaseType.Text || type == ParameterBaseType.POINTER;
                 device.AddParameter(p.Key, p.Name,
                     new UIParameterClass(text ? EtecBaseType.Text : EtecBaseType.Number, p.Parameter.IsPageParameter), p.Value);
             }

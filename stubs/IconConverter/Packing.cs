@@ -123,11 +123,10 @@ namespace IconConverter
             return header != null;
         }
 
-        // content: the firmware file path or the firmware file's bytes.
-        public void UnpackToDir(object content, string dir)
+        // path: the firmware file.
+        public void UnpackToDir(string path, string dir)
         {
-            byte[] data = content as byte[] ?? File.ReadAllBytes((string)content);
-            using (var r = new BinaryReader(new MemoryStream(data)))
+            using (var r = new BinaryReader(File.OpenRead(path)))
             {
                 if (ReadHeader(r) == null)
                 {

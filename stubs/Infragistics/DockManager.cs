@@ -94,9 +94,7 @@ namespace Infragistics.Windows.DockManager
 
         private static IEnumerable<FrameworkElement> Walk(FrameworkElement pane)
         {
-            IEnumerable<FrameworkElement> children = pane is SplitPane ? ((SplitPane)pane).Panes
-                : pane is ItemsControl ? ((ItemsControl)pane).Items.OfType<FrameworkElement>()
-                : Enumerable.Empty<FrameworkElement>();
+            IEnumerable<FrameworkElement> children = pane is SplitPane ? ((SplitPane)pane).Panes : Enumerable.Empty<FrameworkElement>();
             return new[] { pane }.Concat(children.SelectMany(c => Walk(c)));
         }
 

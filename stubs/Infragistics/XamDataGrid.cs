@@ -270,8 +270,7 @@ namespace Infragistics.Windows.DataPresenter
             {
                 return TypeDescriptor.GetProperties(itemType);
             }
-            object first = source.Cast<object>().FirstOrDefault();
-            return first == null ? PropertyDescriptorCollection.Empty : TypeDescriptor.GetProperties(first);
+            return PropertyDescriptorCollection.Empty;
         }
 
         internal void Sort(bool rebuild)

@@ -17,10 +17,5 @@ namespace RCEdit.Controls
             txtProduct.Text = name.Name;
             txtVersion.Text = "Version " + name.Version.ToString();
         }
-
-        private void btnOK_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-        }
     }
 }

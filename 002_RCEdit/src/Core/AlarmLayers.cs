@@ -42,7 +42,7 @@ namespace RCEdit.Core
             {
                 if (null == _NoAlarm)
                 {
-                    _NoAlarm = AddLayer(_NoAlarmTemplate);
+                    _NoAlarm = AddLayer(_NoAlarmTemplate, 0);
                 }
                 return _NoAlarm;
             }
@@ -53,8 +53,7 @@ namespace RCEdit.Core
         /// </summary>
         public Layer GetLayer()
         {
-            Layer layer = AddLayer(_DetailTemplate);
-            layer.LayerID = _DetailLayers.Count;
+            Layer layer = AddLayer(_DetailTemplate, _DetailLayers.Count);
             _DetailLayers.Add(layer);
             return layer;
         }
@@ -79,10 +78,10 @@ namespace RCEdit.Core
             _UnusedLayers.Clear();
         }
 
-        private Layer AddLayer(string template)
+        private Layer AddLayer(string template, int sortOrder)
         {
             string layerKey = String.Format("{0}:{1}", Guid.NewGuid().ToString(), template);
-            Layer layer = ControlLayerHandler.GenerateLayer(template, _GroupKey, layerKey, null, 0);
+            Layer layer = ControlLayerHandler.GenerateLayer(template, _GroupKey, layerKey, null, sortOrder);
             Project.ActiveProject.Layers.Add(layer);
             return layer;
         }

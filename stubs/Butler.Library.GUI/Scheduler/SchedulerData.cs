@@ -94,7 +94,7 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI.Scheduler
             }
             foreach (SchedulerInterval i in Intervals)
             {
-                s.Intervals.Add(new SchedulerInterval { Start = i.Start, IgnoreValue = i.IgnoreValue, Value = SchedulerInterval.CopyValue(i.Value) });
+                s.Intervals.Add(new SchedulerInterval { Start = i.Start, IgnoreValue = i.IgnoreValue, Value = i.Value });
             }
             return s;
         }
@@ -106,12 +106,6 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI.Scheduler
         public bool IgnoreValue { get; set; }
         public TimeSpan Start { get; set; }
         public object Value { get; set; }
-
-        internal static object CopyValue(object value)
-        {
-            ICloneable c = value as ICloneable;
-            return c != null ? c.Clone() : value;
-        }
     }
 
     [Serializable]

@@ -141,7 +141,7 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI
             details.Children.Add(MakeButton("Add interval", delegate
             {
                 TimeSpan start = s.Intervals.Count == 0 ? TimeSpan.Zero : TimeSpan.FromHours(Math.Min(23, s.Intervals.Max(i => i.Start).TotalHours + 1));
-                s.Intervals.Add(new SchedulerInterval { Start = start, Value = c == null ? null : SchedulerInterval.CopyValue(c.DefaultIntervalValue) });
+                s.Intervals.Add(new SchedulerInterval { Start = start, Value = c == null ? null : c.DefaultIntervalValue });
                 s.Intervals.Sort((a, b) => a.Start.CompareTo(b.Start));
                 s.OnPropertyChanged("Intervals");
                 ShowScenario();
