@@ -4,7 +4,6 @@ namespace Ets.Plugin.Helper
 	using System.Diagnostics;
 
 	using EIBA.Interop.EtecDOM;
-	using System.Runtime.InteropServices;
 
 	/// <summary>
 	/// Memory copy of a device's extended data under one key; the data is written back on Flush.
@@ -50,12 +49,9 @@ namespace Ets.Plugin.Helper
 		{
 			// Close does not call Flush, so unflushed writes are lost.
 			base.Close();
-			if (this.extData != null)
-			{
-				// Releases the COM reference; the device object is not usable through extData
-				// after this.
-				Marshal.ReleaseComObject(this.extData);
-			}
+			// The device is the caller's and stays in use after the stream: the stream only lets
+			// go of it, so nothing is written through it any more.
+			this.extData = null;
 		}
 	}
 }

@@ -255,7 +255,7 @@ namespace Ets.Plugin.Helper
             uiparam.IsPageParameter = GetBooleanValue(xmlParam, "ispageparam");
             uiparam.ParentParameterValue = GetValue(xmlParam, "parentparametervalue");
 
-            parentParameter = GetValue(xmlParam, "parentParameter");
+            parentParameter = GetValue(xmlParam, "parentparameter");
 
             LoadDeviceParameterType(uiparam.ParamType, xmlParam);
 

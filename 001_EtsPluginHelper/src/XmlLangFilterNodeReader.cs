@@ -92,8 +92,13 @@ namespace Ets.Plugin.Helper
 					valid = xmlLangs.Contains(this.XmlLang);
 					if (!valid)
 					{
-						// Recursion moves to the next node, which is usually the rejected
-						// element's own child, so only the start tag is skipped, not its content.
+						// The rejected element's content and end tag are passed over first; the
+						// recursion then checks the node that follows it.
+						if (!this.IsEmptyElement)
+						{
+							int depth = this.Depth;
+							while (base.Read() && this.Depth > depth) { }
+						}
 						valid = this.Read();
 						if (!valid)
 							this.Skip();

@@ -1,8 +1,8 @@
 // Plays ETS3's part and no more: it stands in for the host program. It builds a device in the
 // stand-in ETS object model (stubs/EIBA.Interop) with the parameters and communication objects of
 // LibraryParameters.xml and hands it to the plug-in start, which shows the editor in plug-in
-// mode. The run ends at the helper's COM release (Marshal.ReleaseComObject), which only ETS3's
-// objects pass.
+// mode. A commit ends the run at the helper's COM release (Marshal.ReleaseComObject), which only
+// ETS3's objects pass.
 using System;
 using System.IO;
 

@@ -120,6 +120,8 @@ namespace RCEdit.Tests.Editor
             // What RoomControllerEditor.modifyDevice_AfterCommit does.
             project.EtsDeviceCommunicationObjects.Clear();
             new ProjectSave().SaveToDevice(project, adapter.UserData);
+            // What EtsPlugin.Edit does once the window has closed; the device stays usable.
+            adapter.Dispose();
             Project loaded = ProjectFileTests.Read(loader => loader.LoadProjectFromDevice(new Ets3DeviceAdapter(device).UserData));
 
             Assert.Equal("RC-1", loaded.DeviceKey);

@@ -47,6 +47,15 @@ namespace RCEdit.Tests.Helper
             Assert.Equal("7", alarmType.Parameter.ParentParameterValue);
             Assert.Contains(alarm, type.Parameter.DependentCommunicationObjects);
             Assert.Equal("7", alarm.ParentParameterValue);
+
+            // A parent named only by the child's parentparameter attribute hides it too.
+            string xml = "<Device xmlns=\"http://rcedit/LibraryParameters.xsd\" key=\"d\"><CommunicationObjects/><Parameters>" +
+                "<Parameter key=\"1\" name=\"type\" highaccess=\"Read\" lowaccess=\"Read\" defaultvalue=\"0\" displayorder=\"1\"><Human/><Type basetype=\"NUMBER_UNSIGNED\"/></Parameter>" +
+                "<Parameter key=\"2\" name=\"text\" highaccess=\"Read\" lowaccess=\"Read\" displayorder=\"2\" parentparameter=\"1\" parentparametervalue=\"7\"><Human/><Type basetype=\"Text\"/></Parameter>" +
+                "</Parameters></Device>";
+            device = new RCEditDeviceAdapter();
+            device.Load(new MemoryStream(Encoding.UTF8.GetBytes(xml)), "en");
+            Assert.False(device.DeviceParameters["2"].Visible);
         }
 
         [Fact]
@@ -74,14 +83,17 @@ namespace RCEdit.Tests.Helper
         [Fact]
         public void DropsElementsOfOtherLanguages()
         {
-            string xml = "<r><t xml:lang=\"en\" v=\"a\"/><t xml:lang=\"de\" v=\"b\"/><u/></r>";
+            string xml = "<r><t xml:lang=\"en\" v=\"a\">A<w/></t><t xml:lang=\"de\" v=\"b\">B</t><u/></r>";
             List<string> seen = new List<string>();
             using (XmlReader reader = XmlLangFilterNodeReader.Create(new MemoryStream(Encoding.UTF8.GetBytes(xml)), "de"))
             {
                 while (reader.Read())
+                {
                     if (reader.NodeType == XmlNodeType.Element) seen.Add(reader.Name + reader.GetAttribute("v"));
+                    if (reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.EndElement) seen.Add(reader.Value + "/" + reader.Name);
+                }
             }
-            Assert.Equal(new[] { "r", "tb", "u" }, seen);
+            Assert.Equal(new[] { "r", "tb", "B/", "/t", "u", "/r" }, seen);
         }
     }
 
