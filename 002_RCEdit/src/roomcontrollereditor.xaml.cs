@@ -68,8 +68,8 @@ namespace RCEdit
             EditorManager.RegisterAssembly(Assembly.GetExecutingAssembly());
             EditorManager.RegisterAssembly(Assembly.GetAssembly(typeof(TemperatureEditor)));
 
-            // Both hooks stay attached for the lifetime of the application domain. They are never
-            // removed in this class.
+            // Both hooks stay attached while the editor is shown: UserControl_Unloaded removes them,
+            // UserControl_Loaded adds them again.
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolutionFailure);
             AppDomain.CurrentDomain.TypeResolve     += new ResolveEventHandler(OnAssemblyResolutionFailure);
 
@@ -180,6 +180,12 @@ namespace RCEdit
             // the library is loaded before the project, and the language list is initialized after
             // the project exists.
             SplashTrace.TraceEvent(TraceEventType.Start, 4, RCEdit.Properties.Resources.TraceLoadedEditor);
+            // The resolve hooks come back after an Unloaded; removed first, so the constructor's
+            // ones are not doubled.
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(OnAssemblyResolutionFailure);
+            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolutionFailure);
+            AppDomain.CurrentDomain.TypeResolve     -= new ResolveEventHandler(OnAssemblyResolutionFailure);
+            AppDomain.CurrentDomain.TypeResolve     += new ResolveEventHandler(OnAssemblyResolutionFailure);
             #region Settings
 
             // Settings & Tools
@@ -349,8 +355,12 @@ namespace RCEdit
             catch (Exception) { } //that's just a settings not big deal if it fails
 
             #region Events
+            WorkspaceOptions.Instance.PropertyChanged -= new PropertyChangedEventHandler(Workspace_PropertyChanged);
             WorkspaceOptions.WarnUserChanged -= new WarnUserEventHandler(WorkspaceOptions_WarnUserChanged);
             ProjectLoad.ProjectLoaded -= new ProjectEventHandler(ProjectLoad_ProjectLoaded);
+            ctrlLanguages.LanguagesUpdated -= new EventHandler(ctrlLanguages_LanguagesUpdated);
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(OnAssemblyResolutionFailure);
+            AppDomain.CurrentDomain.TypeResolve     -= new ResolveEventHandler(OnAssemblyResolutionFailure);
             #endregion
 
             #region Scheduler clean up
@@ -866,6 +876,9 @@ namespace RCEdit
                     SplashTrace.TraceEvent( TraceEventType.Error, 74, RCEdit.Properties.Resources.TraceLoadProjectError, new object[] { exOne.Message } );
                     string msg = RCEdit.Properties.Resources.Cannot_Load + "\n\n" + exOne.Message;
                     InitNewProject();
+                    // A device that holds no project yet starts a new one without a message.
+                    if (null == ModifyDevice || ModifyDevice.UserData.Length > 0)
+                        System.Windows.MessageBox.Show(msg);
                 }
                 Project.ActiveProject.ReadEtsCommunicationObjects(ModifyDevice);
 
@@ -1257,7 +1270,8 @@ namespace RCEdit
             
             try
             {
-                UpdateMemoryStatus(memoryGenerator, isMemoryError);
+                // A failure outside the generation (e.g. in the error check) counts as an error too.
+                UpdateMemoryStatus(memoryGenerator, isMemoryError || null != e.Error);
 
                 // Requests that arrived while the worker was busy were only counted, so one more
                 // pass is started to reflect the latest state; the counter is reset first so that
@@ -1345,6 +1359,7 @@ namespace RCEdit
         
         private void tabParameters_Unloaded(object sender, RoutedEventArgs e)
         {
+            Library.Instance.ETSDevice.TopParameters.CollectionChanged -= new NotifyCollectionChangedEventHandler(TopParameters_CollectionChanged);
             ParamDialog.DataContextChanged -= new DependencyPropertyChangedEventHandler(ParamDialog_DataContextChanged);
         }
 

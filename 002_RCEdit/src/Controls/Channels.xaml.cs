@@ -174,7 +174,8 @@ namespace RCEdit.Controls
             // Loop over project channels.
             foreach (Channel item in _ActiveProject.Channels)
             {
-                // Subscribe to property changes
+                // Subscribe to property changes, once: LoadData runs again on reloads
+                item.PropertyChanged -= item_PropertyChanged;
                 item.PropertyChanged += item_PropertyChanged;
                 // Set to false only when a new row is built, so that only new rows are added to
                 // mDataTable further down.

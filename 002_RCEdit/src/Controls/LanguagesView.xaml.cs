@@ -60,7 +60,10 @@ namespace RCEdit.Controls
                 languages = e.Project.Languages;
             }
 
+            // The collection handler moves from the shown collection to the new one.
+            langConfig.Languages.CollectionChanged -= new NotifyCollectionChangedEventHandler(Languages_CollectionChanged);
             langConfig.Languages = languages;
+            languages.CollectionChanged += new NotifyCollectionChangedEventHandler(Languages_CollectionChanged);
         }
 
         void langConfig_ItemUpdated(object sender, LanguageUpdatedEventArgs e)
@@ -116,7 +119,7 @@ namespace RCEdit.Controls
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Binds to whichever project is active at load time; a later ProjectLoaded event
-            // rebinds the configurator but not this CollectionChanged subscription.
+            // rebinds the configurator and this CollectionChanged subscription.
             langConfig.Languages = Project.ActiveProject.Languages;
             ProjectLoad.ProjectLoaded += new ProjectEventHandler(ProjectLoad_ProjectLoaded);
             Project.ActiveProject.Languages.CollectionChanged += new NotifyCollectionChangedEventHandler(Languages_CollectionChanged);
@@ -127,7 +130,7 @@ namespace RCEdit.Controls
             // Unsubscribing here keeps the static ProjectLoaded event from holding this view alive
             // after it leaves the tree.
             ProjectLoad.ProjectLoaded -= new ProjectEventHandler(ProjectLoad_ProjectLoaded);
-            Project.ActiveProject.Languages.CollectionChanged -= new NotifyCollectionChangedEventHandler(Languages_CollectionChanged);
+            langConfig.Languages.CollectionChanged -= new NotifyCollectionChangedEventHandler(Languages_CollectionChanged);
         }
 
         #endregion

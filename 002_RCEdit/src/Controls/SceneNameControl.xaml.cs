@@ -45,9 +45,8 @@ namespace RCEdit.Controls {
 
 		void SceneNameControl_SizeChanged(object sender, SizeChangedEventArgs e) {
 			// The name box gets whatever width the state item and close button leave; e.g. 300
-			// wide with 40 and 24 gives 236. A negative result throws, so the control must be
-			// wider than both.
-			SceneName.Width = e.NewSize.Width - sceneStateItem.Width - CloseSceneButton.Width;
+			// wide with 40 and 24 gives 236. A control narrower than both leaves it no width.
+			SceneName.Width = Math.Max(0, e.NewSize.Width - sceneStateItem.Width - CloseSceneButton.Width);
 		}
 
 		#region Component Properties

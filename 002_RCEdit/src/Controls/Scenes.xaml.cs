@@ -38,6 +38,7 @@ namespace RCEdit.Controls
         /// that focus came from there by keyboard.
         /// </summary>
         private bool _FromLangEditor = false;
+        private bool _HeaderHandlerRegistered = false;
 
         public Scenes()
         {
@@ -66,8 +67,12 @@ namespace RCEdit.Controls
 
             mGrid = new XamDataGrid();
             // RegisterClassHandler applies to every LabelPresenter of the class and adds one more
-            // handler on each call. Every rebuild therefore stacks another header handler.
-            EventManager.RegisterClassHandler(typeof(LabelPresenter), FrameworkElement.ContextMenuOpeningEvent, new ContextMenuEventHandler(OnHeaderContextMenuOpening));
+            // handler on each call, so it is registered once per view, not on every rebuild.
+            if (!_HeaderHandlerRegistered)
+            {
+                EventManager.RegisterClassHandler(typeof(LabelPresenter), FrameworkElement.ContextMenuOpeningEvent, new ContextMenuEventHandler(OnHeaderContextMenuOpening));
+                _HeaderHandlerRegistered = true;
+            }
             mGrid.GroupByAreaLocation = GroupByAreaLocation.AboveDataArea;
             mGrid.AutoFit = true;
             contentGrid.Children.Add(mGrid);
@@ -165,8 +170,8 @@ namespace RCEdit.Controls
             }
             foreach (Scene sc in _ActiveProject.Scenes)
             {
-                // The handler is added on every call, including reloads on the same scenes. Each
-                // call therefore adds one more status refresh per property change.
+                // Removed first, so reloads on the same scenes keep a single handler.
+                sc.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(scene_PropertyChanged);
                 sc.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(scene_PropertyChanged);
                 // The control is reused when it already exists, so its LostFocus, KeyDown and
                 // Click handlers are attached only once per control.
@@ -324,11 +329,10 @@ namespace RCEdit.Controls
                         if (ctrl.GetType() == typeof(SceneNameControl))
                         {
                             ctrl.Focus();
-                            // The check is Count > 1 but the code reads Children[2], so a panel
-                            // with exactly two children throws here.
+                            // The name text is the panel's second child, after the state item.
                             if (((SceneNameControl)ctrl).sceneNamePannel.Children.Count > 1)
                             {
-                                ((SceneNameControl)ctrl).sceneNamePannel.Children[2].Focus();
+                                ((SceneNameControl)ctrl).sceneNamePannel.Children[1].Focus();
                             }
                         }
                     }
@@ -701,9 +705,9 @@ namespace RCEdit.Controls
 
         void OnHeaderContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            // Index 0 and 1 (Key and Name) get no menu. ChannelType and AddScene do get one, but
-            // GetSceneFromField returns null for them.
-            if ((sender as LabelPresenter).Field.Index > 1)
+            // Only scene columns get a menu; GetSceneFromField finds no scene for Key, Name,
+            // ChannelType and AddScene.
+            if (null != GetSceneFromField((sender as LabelPresenter).Field.Index))
             {
                 ContextMenu cm = new ContextMenu();
 

@@ -265,10 +265,11 @@ namespace RCEdit.Core
 
             IsDataCopiedToSDcard = false;
             IsFirmwareCopiedToSDcard = false;
+            // The mapping handlers read the preview flag, so it is set first.
+            _Preview = GenerationMode.Preview.Equals(_workingMode);
             InitMappingHandlers();
             _Layers = lst;
 
-            _Preview = GenerationMode.Preview.Equals(_workingMode);
             if (null == ActiveSkin)
             {
                 throw new Exception("No skin is available!");
@@ -1384,6 +1385,7 @@ namespace RCEdit.Core
             catch (Exception ex)
             {
                 log.Error("CreatePictureMapping: " + ex.Message);
+                throw;
             }
             finally
             {
@@ -1450,6 +1452,7 @@ namespace RCEdit.Core
             catch (Exception ex)
             {
                 log.Error("CreateTextMapping: " + ex.Message);
+                throw;
             }
             finally
             {
@@ -1474,8 +1477,8 @@ namespace RCEdit.Core
                 foreach (string lang in _TextMappingHandler.Languages)
                 {
                     Language l = Project.ActiveProject.GetLanguage(lang);
-                    // Every mapped language must exist in the project. The exception is caught
-                    // below and only logged.
+                    // Every mapped language must exist in the project. The exception is logged
+                    // below and ends the generation.
                     if (null == (object)l)
                     {
                         throw new Exception("Project does not have a language with id=" + lang + "!");
@@ -1493,6 +1496,7 @@ namespace RCEdit.Core
             catch (Exception ex)
             {
                 log.Error("CreateUsedLanguages: " + ex.Message);
+                throw;
             }
             finally
             {
@@ -3000,6 +3004,7 @@ namespace RCEdit.Core
                             }
 
                             g.DrawImage(mark, c.XOffset, yPos);
+                            mark.Dispose();
                         }
                     }
 
@@ -3034,6 +3039,7 @@ namespace RCEdit.Core
                 fullFilename += "_" + layerItem.X + "." + layerItem.Y;
             fullFilename += "_" + width + "x" + height + ".bmp";
             group.Save(fullFilename, ImageFormat.Bmp);
+            group.Dispose();
 
             return fullFilename;
         }
@@ -3075,12 +3081,13 @@ namespace RCEdit.Core
                     break;
             }
 
-            Brush brush = new SolidBrush(skinBack.TextColor);
             int xPos = layerItem.XText;
             int yPos = layerItem.YText;
             // The text box runs from the text offset to the item's right and bottom edge: width
             // 100 and XText 10 give 90.
-            g.DrawString(text, new Font(skinItemSetting.Font.FontFamily, skinItemSetting.Font.FontSize, skinItemSetting.Font.FontStyle), brush, new Rectangle(xPos, yPos, width - xPos, height - yPos), sf);
+            using (Brush brush = new SolidBrush(skinBack.TextColor))
+            using (Font font = new Font(skinItemSetting.Font.FontFamily, skinItemSetting.Font.FontSize, skinItemSetting.Font.FontStyle))
+                g.DrawString(text, font, brush, new Rectangle(xPos, yPos, width - xPos, height - yPos), sf);
             return true;
         }
 
@@ -3238,6 +3245,7 @@ namespace RCEdit.Core
                         {
                             Bitmap statusbutton = new Bitmap(filename);
                             g.DrawImage(statusbutton, buttonXOff, buttonYOff, buttonWidth, buttonHeight);
+                            statusbutton.Dispose();
                         }
                         catch (System.Exception ex)
                         {
@@ -3290,7 +3298,10 @@ namespace RCEdit.Core
                     //some symbol categories are not to be inverted
                     if (!Persistence.Library.Instance.DoNotInvert(symbol.Category))
                     {
+                        // The symbol file stays locked until its bitmap is disposed.
+                        Bitmap symbolFile = icon;
                         icon = (BitmapInvertAndTransparent(icon, invert, transparency));
+                        symbolFile.Dispose();
                     }
 
                     // Centred horizontally in the whole bitmap and vertically within the button
@@ -3299,6 +3310,7 @@ namespace RCEdit.Core
                     int xPos = (group.Width - mWidth) / 2;
                     int yPos = seting.FrameTop + (buttonHeight - mHeight) / 2;
                     g.DrawImage(icon, xPos, yPos, mWidth, mHeight);
+                    icon.Dispose();
                 }
 
                 //redraw the skin lines with the background if any
@@ -3352,8 +3364,9 @@ namespace RCEdit.Core
                             var iconPath = background.GetIconPath(m.ToString(), layerItem.ControlType.Style.ToString());
                             if (!string.IsNullOrEmpty(iconPath) && File.Exists(iconPath))
                             {
-                                var mark = new Bitmap(iconPath);
-                                mark = BitmapInvertAndTransparent(mark, true, ActiveSkin.Transparency);
+                                var markFile = new Bitmap(iconPath);
+                                var mark = BitmapInvertAndTransparent(markFile, true, ActiveSkin.Transparency);
+                                markFile.Dispose();
 
                                 int yPos = setting.YOffset;
                                 if (yPos < 0)
@@ -3364,6 +3377,7 @@ namespace RCEdit.Core
                                 }
 
                                 g.DrawImage(mark, buttonXOff + setting.XOffset, buttonYOff + yPos);
+                                mark.Dispose();
                             }
                         }
                     }
@@ -3378,7 +3392,7 @@ namespace RCEdit.Core
                 }
             }
 
-            Bitmap selectedButton = new Bitmap(group.Width, group.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            Bitmap selectedButton = null;
 
 
             bool isMultiLang;
@@ -3479,9 +3493,11 @@ namespace RCEdit.Core
                 filename = OutputPath + filename;
 
                 selectedButton.Save(filename, ImageFormat.Bmp);
+                selectedButton.Dispose();
 
                 fileName.Value = filename;
             }
+            group.Dispose();
             return fileNames;
         }
 

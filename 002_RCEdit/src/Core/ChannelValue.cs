@@ -95,7 +95,7 @@ namespace RCEdit.Core
                 // If both dependencies name the same parameter, the range is that parameter type's
                 // limits. If they differ, the bounds are the current values of two separate
                 // parameters.
-                if (format.DependencyMin.Equals(format.DependencyMax))
+                if (string.Equals(format.DependencyMin, format.DependencyMax))
                 {
                     Butler.Project.eib.DeviceParameter param = ch.GetDevParameter(format.DependencyMin);
                     if (null != param)

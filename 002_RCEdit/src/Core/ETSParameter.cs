@@ -42,10 +42,9 @@ namespace RCEdit.Core {
             : this() {
             Key = key;
             Name = name;
-            Value = value;
-            // Set after Value, so the value passed here always goes to the plain field, even when
-            // localization is requested.
+            // Set before Value, so a localized parameter keeps the value as the active language's.
             _UseLocalization = useLocalization;
+            Value = value;
         }
         #endregion
 
@@ -111,8 +110,8 @@ namespace RCEdit.Core {
             clone.Key = Key;
             clone.Name = Name;
             clone._UseLocalization = _UseLocalization;
+            clone._Value = _Value;
 
-            // Only localized entries are copied; the clone's plain value stays unset.
             foreach (LocalizedItem item in LocalizedValue) {
                 clone.LocalizedValue.SetString(item.LanguageKey, item.Value, true);
             }

@@ -6,7 +6,7 @@ namespace RCEdit.Core
 {
     /// <summary>
     /// Only the ID is serialized; Settings is rebuilt empty by the field initializer on each new
-    /// instance.
+    /// instance, and after deserialization, which runs no initializer.
     /// </summary>
     [Serializable()]
     public class FunctionType
@@ -35,6 +35,12 @@ namespace RCEdit.Core
         public ControlTypeSettings Settings
         {
             get { return _Settings; }
+        }
+
+        [System.Runtime.Serialization.OnDeserialized()]
+        void AfterDeserialized(System.Runtime.Serialization.StreamingContext context)
+        {
+            _Settings = new ControlTypeSettings();
         }
 
         public override string ToString()

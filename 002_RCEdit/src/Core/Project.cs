@@ -239,10 +239,10 @@ namespace RCEdit.Core
                         _ETSParametersIndex.Add(p.Key, p);
                     }
                     break;
-                // Clear raises Reset with the collection already empty, so after a Clear this loop
-                // adds nothing. A Reset only repopulates the index when _ETSParameters still holds
-                // items.
+                // The index is rebuilt from the collection; after a Clear, which raises Reset with
+                // the collection already empty, it is empty too.
                 case NotifyCollectionChangedAction.Reset:                    
+                    _ETSParametersIndex.Clear();
                     if (_ETSParameters != null)
                     {
                         foreach (var newParam in _ETSParameters)
@@ -977,6 +977,7 @@ namespace RCEdit.Core
                 if (null != SchedulerDefaultSetup.Instance.HeatingModes)
                 {
                     SchedulerDefaultSetup.Instance.HeatingModes.Clear();
+                    SchedulerDefaultSetup.Instance.Colors.Clear();
                     foreach (HeatingModeSetup mode in Persistence.Library.Instance.ActiveHeatingModes)
                     {
                         SchedulerDefaultSetup.Instance.HeatingModes.Add(new HeatingMode(mode.Name, (float)mode.Value));

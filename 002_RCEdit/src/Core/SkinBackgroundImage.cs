@@ -217,10 +217,10 @@ namespace RCEdit.Core
         /// <param name="height">draw height</param>
         public void DrawGraphics(Graphics g, int width, int height)
         {
-            System.Drawing.Brush backBrush = new SolidBrush(this.BackColor);
             // The background is filled before the lines so they stay visible, regardless of
             // UseBackColor.
-            g.FillRectangle(backBrush, 0, 0, width, height);
+            using (System.Drawing.Brush backBrush = new SolidBrush(this.BackColor))
+                g.FillRectangle(backBrush, 0, 0, width, height);
 
             DrawLines(g, width, height);
         }
@@ -235,10 +235,13 @@ namespace RCEdit.Core
             {
                 // Top lines are drawn OffsetY down from the top, the others OffsetY up from the
                 // bottom: height 100 and OffsetY 2 gives y 98. Each line spans the full width.
-                if (sl.IsOnTop)
-                    g.DrawLine(new Pen(sl.LineColor), 0, sl.OffsetY, width, sl.OffsetY);
-                else
-                    g.DrawLine(new Pen(sl.LineColor), 0, height - sl.OffsetY, width, height - sl.OffsetY);
+                using (Pen pen = new Pen(sl.LineColor))
+                {
+                    if (sl.IsOnTop)
+                        g.DrawLine(pen, 0, sl.OffsetY, width, sl.OffsetY);
+                    else
+                        g.DrawLine(pen, 0, height - sl.OffsetY, width, height - sl.OffsetY);
+                }
             }
         }
 

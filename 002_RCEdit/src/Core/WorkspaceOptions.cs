@@ -566,9 +566,8 @@ namespace RCEdit.Core
             foreach(ParameterTargetType paramType in parameterTyes)
             {
                 targetType = paramType;
-                // The indexer throws KeyNotFoundException for a target with no snapshot before
-                // this null test is reached.
-                if (null == ParametersStatus[targetType])
+                // A target with no snapshot yet gets the not-initialized error too.
+                if (!ParametersStatus.ContainsKey(targetType) || null == ParametersStatus[targetType])
                 {
                     throw new Exception("Parameter status for " + targetType.ToString() + " is not initialized");
                 }

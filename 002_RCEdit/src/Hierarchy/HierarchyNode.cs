@@ -27,9 +27,15 @@ namespace RCEdit.Hierarchy
 
         /// <summary>
         /// Any add, remove, replace, move or reset is reported as a "Childs" property change.
+        /// Removed and added children, a move aside, are also reported through Removed and Added.
         /// </summary>
         void Childs_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action != NotifyCollectionChangedAction.Move)
+            {
+                if (e.OldItems != null) foreach (SubItemType item in e.OldItems) Children_Removed(sender, new EventListEventArgs<SubItemType>(item));
+                if (e.NewItems != null) foreach (SubItemType item in e.NewItems) Children_Added(sender, new EventListEventArgs<SubItemType>(item));
+            }
             OnPropertyChanged("Childs");
         }
 

@@ -144,7 +144,10 @@ namespace RCEdit.Layer_GUI
                 FunctionGUIReference fgr = i.Tag as FunctionGUIReference;
                 if (null != fgr)
                 {
-                    i.Header = fgr.NameDisplay;
+                    // A channel or scene item right below a group carries its only function or
+                    // layer as tag and keeps the channel or scene name.
+                    object owner = null == tvi.Tag ? fgr.Reference : null;
+                    i.Header = owner is Channel ? ((Channel)owner).DisplayName : owner is Scene ? ((Scene)owner).Name : fgr.NameDisplay;
                     continue;
                 }
                 Scene s = i.Tag as Scene;

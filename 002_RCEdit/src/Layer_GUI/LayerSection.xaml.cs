@@ -216,6 +216,14 @@ namespace RCEdit.Layer_GUI
             }
             #endregion
 
+            #region hide toolbar for hidden layer ...
+            if (this.Type == LayerType.HiddenLayer)
+            {
+                // hide the toolbar, because in this section there is nothing to do
+                this.toolBarSection.Visibility = Visibility.Collapsed;
+            }
+            #endregion
+
             // The first Loaded is skipped because the content comes from ProjectLoaded. Only later
             // Loaded events reload the list.
             if (_IgnoreLoaded)
@@ -224,14 +232,6 @@ namespace RCEdit.Layer_GUI
                 _IgnoreLoaded = false;
                 return;
             }
-
-            #region hide toolbar for hidden layer ...
-            if (this.Type == LayerType.HiddenLayer)
-            {
-                // hide the toolbar, because in this section there is nothing to do
-                this.toolBarSection.Visibility = Visibility.Collapsed;
-            }
-            #endregion
 
             this.InitActiveProjectEvents(Project.ActiveProject);
 
@@ -554,7 +554,8 @@ namespace RCEdit.Layer_GUI
         private void mUsedLayers_CollectionChanged(object sender
                                                  , System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // Add and Move renumber only the items in NewItems, setting each to its current index.
+            // Add and Move renumber every item to its current index, so a layer moved past another
+            // and the displaced one both get their new places.
             // Remove renumbers only the layer that slides into the removed layer's old slot.
             // Example: removing position 1 from [0,1,2] sets the former position-2 layer to 1.
             // Removing the last layer finds index equal to Count, so nothing is renumbered. Reset
@@ -567,9 +568,9 @@ namespace RCEdit.Layer_GUI
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
                     
                     // update the positions of all items in the collection
-                    foreach (Layer layer in e.NewItems)
+                    foreach (Layer layer in this.mUsedLayers)
                     {
-                        // get the index of the moved layer
+                        // get the index of the layer
                         index = this.mUsedLayers.IndexOf(layer);
 
                         // update the layer itself

@@ -990,8 +990,8 @@ namespace RCEdit.Layer_GUI
 
         /// <summary>
         /// The first Loaded event is skipped through _IgnoreLoaded; only later loads run the setup.
-        /// Each later load subscribes the handlers again. Unloaded removes the options and project
-        /// handlers but not the langEditor handler.
+        /// Each later load subscribes the handlers again. Unloaded removes the options, project and
+        /// langEditor handlers.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -1074,6 +1074,7 @@ namespace RCEdit.Layer_GUI
         {
             WorkspaceOptions.Instance.PropertyChanged -= Instance_PropertyChanged;
             ProjectLoad.ProjectLoaded -= ProjectLoad_ProjectLoaded;
+            langEditor.ItemUpdated -= new EventHandler<ItemUpdatedEventArgs>(langEditor_ItemUpdated);
         }
 
         private void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1154,6 +1155,7 @@ namespace RCEdit.Layer_GUI
                             liBm.UnlockBits(bmpData);
                             // insert into overall image
                             g.DrawImage(liBm, li.X, li.Y, li.Width, li.Height);
+                            liBm.Dispose();
                         }
                     }
                 }
@@ -1162,6 +1164,7 @@ namespace RCEdit.Layer_GUI
             // The composite is placed on the clipboard under the "Bitmap" format name. Items are
             // drawn at their own X and Y, which are preview coordinates, so the composite matches
             // the preview canvas layout.
+            g.Dispose();
             System.Windows.Clipboard.Clear();
             System.Windows.Clipboard.SetData("Bitmap", bm);
         }

@@ -218,7 +218,7 @@ namespace RCEdit.Persistence
                         where p.Name.Equals(paramKey)
                         select p;
 
-                Butler.Project.eib.DeviceParameter devparm = GetHeatingDeviceParameter();
+                Butler.Project.eib.DeviceParameter devparm = null;
 
                 if (retList.Count() == 1)
                 {

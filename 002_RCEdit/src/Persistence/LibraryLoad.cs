@@ -1068,6 +1068,7 @@ namespace RCEdit.Persistence
                             log.Error("LoadControlTypes: " + msg);
                             throw new Exception(msg);
                         }
+                        usedFunctionTypes.Add(key, controlType.Name);
                         IEnumerable<FunctionType> matchedFunctions = Library.Instance.GetFunctionTypes(key);
                         foreach (FunctionType allowedFunction in matchedFunctions)
                         {

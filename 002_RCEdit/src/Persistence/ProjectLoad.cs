@@ -59,7 +59,7 @@ namespace RCEdit.Persistence
         public void Load(string filename) 
         {
             _Project = null;
-            using (System.IO.FileStream data = new System.IO.FileStream(filename, System.IO.FileMode.Open)) 
+            using (System.IO.FileStream data = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read)) 
             {
                 try 
                 {
@@ -108,7 +108,7 @@ namespace RCEdit.Persistence
             }
             ProjectSetup(null);
             SplashTrace.TraceEvent(TraceEventType.Stop, 5, Properties.Resources.TraceLoadProjectFromDevice);
-            return true;
+            return null != _Project;
         }
 
         /// <param name="filename"></param>
@@ -136,6 +136,8 @@ namespace RCEdit.Persistence
                         var sMsg = String.Format(Properties.Resources.Message_Project_NotSameDevice, pName, (Library.Instance.ETSDevice.Name + ", " + Library.Instance.ETSDevice.Key));
                         MessageBox.Show(sMsg, Properties.Resources.Title_Project_Load, MessageBoxButton.OK, MessageBoxImage.Warning);
 
+                        // Nothing was loaded: LoadProjectFromDevice reports this as false.
+                        _Project = null;
                         return;
                     }
 

@@ -132,7 +132,12 @@ namespace RCEdit.SchedulerEditors
             
             ObservableCollection<RCEdit.Core.Function> functions = channel.GetFunctionsUsedInScene();
             if (functions == null)
+            {
+                // Loaded and restored like a row with functions, so a later Loaded builds nothing twice.
+                _IsLoaded = true;
+                Project.ActiveProject.Modifiers.ResetToSavedState();
                 return;
+            }
 
             bool hasChanged = false;
             foreach (RCEdit.Core.Function function in functions)

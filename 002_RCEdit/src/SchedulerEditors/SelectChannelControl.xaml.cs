@@ -1,5 +1,6 @@
 using RCEdit.Core;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -17,8 +18,8 @@ namespace RCEdit.SchedulerEditors
         /// </summary>
         private bool updateDataContext = true;
         /// <summary>
-        /// The handler attached to the WorkspaceOptions singleton is never removed, so the control
-        /// stays referenced by it.
+        /// The handler attached to the WorkspaceOptions singleton is removed when the control is
+        /// unloaded and added again when it is loaded.
         /// </summary>
         public SelectChannelControl()
         {
@@ -61,6 +62,14 @@ namespace RCEdit.SchedulerEditors
             SelectedItem = null;
             SelectedItem = previousValue;//otherwise DataContext stays empty
             updateDataContext = true;
+            // Subscribed again after an Unloaded; removed first, so the constructor's one is not doubled.
+            WorkspaceOptions.Instance.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(Instance_PropertyChanged);
+            WorkspaceOptions.Instance.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Instance_PropertyChanged);
+        }
+
+        private void CustomList_Unloaded(object sender, RoutedEventArgs e)
+        {
+            WorkspaceOptions.Instance.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 
         /// <summary>
@@ -86,8 +95,8 @@ namespace RCEdit.SchedulerEditors
             {
                 case "Language":
                     updateDataContext = false;
-                    // Unlike the Loaded path, this list is not filtered by CanBeUsedInScene.
-                    Values = Core.Project.ActiveProject.GetActiveChannels();
+                    // Filtered by CanBeUsedInScene, like the Loaded path.
+                    Values = new ObservableCollection<Channel>(Core.Project.ActiveProject.GetActiveChannels().Where(c => c.CanBeUsedInScene()));
                     var previousValue = SelectedItem;
                     SelectedItem = null;
                     SelectedItem = previousValue;//otherwise DataContext stays empty

@@ -16,8 +16,8 @@ namespace RCEdit.SchedulerEditors
         private Scene emptyScene = new Scene("");
         private bool updateDataContext = true;
         /// <summary>
-        /// Subscribes to the shared WorkspaceOptions instance and never unsubscribes, so the
-        /// singleton keeps every created control alive.
+        /// Subscribes to the shared WorkspaceOptions instance while the control is loaded; Unloaded
+        /// unsubscribes, so the singleton does not keep the control alive.
         /// </summary>
         public SelectSceneControl()
         {
@@ -70,6 +70,14 @@ namespace RCEdit.SchedulerEditors
             SelectedItem = null;
             SelectedItem = previousValue;//otherwise DataContext stays empty
             updateDataContext = true;
+            // Subscribed again after an Unloaded; removed first, so the constructor's one is not doubled.
+            WorkspaceOptions.Instance.PropertyChanged -= new PropertyChangedEventHandler(Instance_PropertyChanged);
+            WorkspaceOptions.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
+        }
+
+        private void CustomList_Unloaded(object sender, RoutedEventArgs e)
+        {
+            WorkspaceOptions.Instance.PropertyChanged -= new PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 
         /// <summary>

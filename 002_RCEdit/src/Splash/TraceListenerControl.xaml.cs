@@ -23,9 +23,9 @@ namespace RCEdit.Splash
 
             this.InitializeComponent();
 
-            // A static event holds this control, so it stays subscribed and alive for as long as
-            // the listener exists.
+            // A static event holds this control until its window's dispatcher shuts down.
             LocalTraceListener.OnMessage += new LocalTraceListener.TraceMessageHandler(LocalTraceListener_OnMessage);
+            Dispatcher.ShutdownStarted += delegate { LocalTraceListener.OnMessage -= new LocalTraceListener.TraceMessageHandler(LocalTraceListener_OnMessage); };
         }
 
         #endregion

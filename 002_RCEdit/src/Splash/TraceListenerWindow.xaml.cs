@@ -71,11 +71,13 @@ namespace RCEdit.Splash
 
         public static void CloseWindow()
         {
-            if (s_window != null)
+            // Read once: the window thread clears s_window when the window closes.
+            TraceListenerWindow window = s_window;
+            if (window != null)
             {
                 // Ends Dispatcher.Run on the window thread; s_window is cleared without waiting
                 // for that thread.
-                s_window.Dispatcher.InvokeShutdown();
+                window.Dispatcher.InvokeShutdown();
                 s_window = null;
             }
         }
@@ -85,8 +87,9 @@ namespace RCEdit.Splash
         /// </summary>
         public static void ActivateWindow()
         {
-            if (s_window!=null)
-            s_window.Dispatcher.Invoke(new BoolDelegate(s_window.Activate),new object[]{});
+            TraceListenerWindow window = s_window;
+            if (window!=null)
+            window.Dispatcher.Invoke(new BoolDelegate(window.Activate),new object[]{});
         }
 
         /// <summary>
@@ -96,8 +99,9 @@ namespace RCEdit.Splash
         {
             if (s_blockhide)
                 return;
-            if (s_window != null)
-                s_window.Dispatcher.Invoke(new VisibilityDelegate(Show), new object[] { null, System.Windows.Visibility.Hidden });
+            TraceListenerWindow window = s_window;
+            if (window != null)
+                window.Dispatcher.Invoke(new VisibilityDelegate(Show), new object[] { null, System.Windows.Visibility.Hidden });
         }
 
         /// <summary>
@@ -106,14 +110,16 @@ namespace RCEdit.Splash
         public static void ShowWindow(Rect parent)
         {
             s_blockhide = false;
-            if (s_window != null)
-                s_window.Dispatcher.Invoke(new VisibilityDelegate(Show), new object[] { parent, System.Windows.Visibility.Visible });
+            TraceListenerWindow window = s_window;
+            if (window != null)
+                window.Dispatcher.Invoke(new VisibilityDelegate(Show), new object[] { parent, System.Windows.Visibility.Visible });
         }
 
         public static void SetTitle(string text)
         {
-            if (s_window != null)
-                s_window.Dispatcher.Invoke(new StringDelegate(SetProductName), new object[] { text });
+            TraceListenerWindow window = s_window;
+            if (window != null)
+                window.Dispatcher.Invoke(new StringDelegate(SetProductName), new object[] { text });
         }
 
         private static void SetProductName(string text)

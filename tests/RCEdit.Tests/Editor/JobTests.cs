@@ -58,7 +58,11 @@ namespace RCEdit.Tests.Editor
                 Assert.False(project.Modifiers.Modified);
                 device.SetParameterValue("6", "0");
                 project.ActiveLanguage = "en";
-                loaded = Read(loader => loader.Load(file));
+                // Another program reading the file leaves it readable.
+                using (File.OpenRead(file))
+                {
+                    loaded = Read(loader => loader.Load(file));
+                }
                 // ProjectSetup writes the saved parameter values back to the device.
                 Assert.Equal("1", device.DeviceParameters["6"].Value);
             }
@@ -67,6 +71,7 @@ namespace RCEdit.Tests.Editor
                 device.SetParameterValue("6", "0");
             }
 
+            Assert.Equal("1", loaded.ETSParameters.Single(p => p.Name == "WeatherDisplay").Value);
             Assert.Equal(Library.Instance.ETSDevice.Key, loaded.DeviceKey);
             Assert.Equal(new[] { "en", "de" }, loaded.Languages.Select(l => l.Id));
             Assert.Equal("Kitchen", loaded.Channels[0].GetName("en"));

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Butler.Library.CustomLocalization;
 using Butler.Project.eib;
 using Butler.Library.Processors.GUI.Scheduler_GUI.Scheduler;
@@ -27,6 +29,21 @@ namespace RCEdit.Tests.Editor
             Assert.Equal(LayerType.TopLayer, home.Type);
             Assert.Equal("Home", template.GetItem("Title").Text);
             Assert.Equal(0, template.GetItem("Title").X);
+        }
+
+        [Fact]
+        public void PreviewShowsTheWorkingLanguageOnly()
+        {
+            Project project = TestLibrary.NewProject();
+            project.Languages.Add(TestLibrary.NewLanguage(project, "de", 1));
+            BinaryGenerator generator = new BinaryGenerator();
+
+            // Generate goes on to LoadDefaultBitmaps, which names WPF: Mono stops there.
+            Assert.Throws<FileNotFoundException>(() => generator.Generate(project.Layers[0], GenerationMode.Preview));
+
+            MappingItemHandler texts = (MappingItemHandler)typeof(BinaryGenerator).GetField("_TextMappingHandler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(generator);
+            Assert.False(texts.IsMultiLanguage);
+            Assert.Equal(new[] { "en" }, texts.Languages);
         }
 
         [Fact]
@@ -150,8 +167,11 @@ namespace RCEdit.Tests.Editor
             channel.Value = Channel.ALARM_CHANNEL_VALUE;
             channel.IsActive = true;
             Library.Instance.ETSDevice.SetParameterValue("111", Channel.ALARM_CHANNEL_VALUE);
+            Library.Instance.ETSDevice.SetParameterValue("114", "Smoke");
             try
             {
+                // A text already on the device is the working language's text.
+                Assert.Equal("Smoke", channel.GetDevParameterLocalizedValue("AlarmText_").GetString("en"));
                 Assert.NotEmpty(channel.GetAlarmChannelErrors());
                 // What the channel editor does with a text typed in the working language and in the language editor.
                 foreach (DeviceParameter text in channel.ETSTopParameter.ValueParameters.Where(p => p.Name.StartsWith("AlarmText")))
@@ -168,6 +188,7 @@ namespace RCEdit.Tests.Editor
             finally
             {
                 Library.Instance.ETSDevice.SetParameterValue("111", "0");
+                Library.Instance.ETSDevice.SetParameterValue("114", "");
             }
         }
 
@@ -188,9 +209,13 @@ namespace RCEdit.Tests.Editor
             // Channel type alarm makes AlarmPriority_1 (1..10) a parameter of the channel.
             Library.Instance.ETSDevice.SetParameterValue("111", "7");
             string min = format.DependencyMin, max = format.DependencyMax;
-            format.DependencyMin = format.DependencyMax = "AlarmPriority";
+            format.DependencyMax = "AlarmPriority";
             try
             {
+                // A maximum alone gives no range.
+                value.ValidateValues();
+                Assert.Equal("150", value.FunctionValues[0].Val);
+                format.DependencyMin = "AlarmPriority";
                 value.ValidateValues();
             }
             finally
