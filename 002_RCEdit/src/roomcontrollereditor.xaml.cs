@@ -876,8 +876,8 @@ namespace RCEdit
                     SplashTrace.TraceEvent( TraceEventType.Error, 74, RCEdit.Properties.Resources.TraceLoadProjectError, new object[] { exOne.Message } );
                     string msg = RCEdit.Properties.Resources.Cannot_Load + "\n\n" + exOne.Message;
                     InitNewProject();
-                    // A device that holds no project yet starts a new one without a message.
-                    if (null == ModifyDevice || ModifyDevice.UserData.Length > 0)
+                    // A device that holds no project yet (empty user data) starts a new one without a message.
+                    if (!(exOne is System.Runtime.Serialization.SerializationException) || ModifyDevice.UserData.Length > 0)
                         System.Windows.MessageBox.Show(msg);
                 }
                 Project.ActiveProject.ReadEtsCommunicationObjects(ModifyDevice);

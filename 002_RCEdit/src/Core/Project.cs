@@ -631,7 +631,7 @@ namespace RCEdit.Core
         }
 
         /// <summary>
-        /// Moving a layer renumbers the next layer of the same type, in Layers order, to its own
+        /// Moving a layer renumbers the next layer of the same type, in position order, to its own
         /// list index. If that layer raises PropertyChanged again, the renumbering continues down
         /// the list. For example, with three layers of one type, changing the first sets the second
         /// to 1, which sets the third to 2.
@@ -645,7 +645,8 @@ namespace RCEdit.Core
                 switch (e.PropertyName)
                 {
                     case "LayerGuiPosition":
-                        ObservableCollection<Layer> movedLayers = GetLayersByType(modLayer.Type);
+                        // Ordered as the section shows them; Layers keeps the order they were added in.
+                        ObservableCollection<Layer> movedLayers = new ObservableCollection<Layer>(GetLayersByType(modLayer.Type).OrderBy(l => l.LayerGuiPosition));
                         if (null == movedLayers || 0 == movedLayers.Count)
                         {
                             return;

@@ -554,8 +554,8 @@ namespace RCEdit.Layer_GUI
         private void mUsedLayers_CollectionChanged(object sender
                                                  , System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // Add and Move renumber every item to its current index, so a layer moved past another
-            // and the displaced one both get their new places.
+            // Add renumbers the items in NewItems and Move every item, each to its current index, so
+            // a moved layer and the one it passed both get their new places.
             // Remove renumbers only the layer that slides into the removed layer's old slot.
             // Example: removing position 1 from [0,1,2] sets the former position-2 layer to 1.
             // Removing the last layer finds index equal to Count, so nothing is renumbered. Reset
@@ -568,7 +568,7 @@ namespace RCEdit.Layer_GUI
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
                     
                     // update the positions of all items in the collection
-                    foreach (Layer layer in this.mUsedLayers)
+                    foreach (Layer layer in System.Collections.Specialized.NotifyCollectionChangedAction.Move == e.Action ? (System.Collections.IList)this.mUsedLayers : e.NewItems)
                     {
                         // get the index of the layer
                         index = this.mUsedLayers.IndexOf(layer);

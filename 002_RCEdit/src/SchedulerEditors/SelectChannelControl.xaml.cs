@@ -18,14 +18,12 @@ namespace RCEdit.SchedulerEditors
         /// </summary>
         private bool updateDataContext = true;
         /// <summary>
-        /// The handler attached to the WorkspaceOptions singleton is removed when the control is
-        /// unloaded and added again when it is loaded.
+        /// The handler on the WorkspaceOptions singleton is attached while the control is loaded.
         /// </summary>
         public SelectChannelControl()
         {
             InitializeComponent();
             Values = new ObservableCollection<Channel>();
-            WorkspaceOptions.Instance.PropertyChanged+=new System.ComponentModel.PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 
         /// <summary>
@@ -62,8 +60,7 @@ namespace RCEdit.SchedulerEditors
             SelectedItem = null;
             SelectedItem = previousValue;//otherwise DataContext stays empty
             updateDataContext = true;
-            // Subscribed again after an Unloaded; removed first, so the constructor's one is not doubled.
-            WorkspaceOptions.Instance.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(Instance_PropertyChanged);
+            // Subscribed while loaded; Unloaded unsubscribes.
             WorkspaceOptions.Instance.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 

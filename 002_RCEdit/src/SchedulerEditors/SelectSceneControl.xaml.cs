@@ -16,14 +16,13 @@ namespace RCEdit.SchedulerEditors
         private Scene emptyScene = new Scene("");
         private bool updateDataContext = true;
         /// <summary>
-        /// Subscribes to the shared WorkspaceOptions instance while the control is loaded; Unloaded
-        /// unsubscribes, so the singleton does not keep the control alive.
+        /// The shared WorkspaceOptions instance is subscribed to while the control is loaded only,
+        /// so the singleton does not keep the control alive.
         /// </summary>
         public SelectSceneControl()
         {
             InitializeComponent();
             Values = new ObservableCollection<Core.Scene>();
-            WorkspaceOptions.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 
         /// <summary>
@@ -70,8 +69,7 @@ namespace RCEdit.SchedulerEditors
             SelectedItem = null;
             SelectedItem = previousValue;//otherwise DataContext stays empty
             updateDataContext = true;
-            // Subscribed again after an Unloaded; removed first, so the constructor's one is not doubled.
-            WorkspaceOptions.Instance.PropertyChanged -= new PropertyChangedEventHandler(Instance_PropertyChanged);
+            // Subscribed while loaded; Unloaded unsubscribes.
             WorkspaceOptions.Instance.PropertyChanged += new PropertyChangedEventHandler(Instance_PropertyChanged);
         }
 

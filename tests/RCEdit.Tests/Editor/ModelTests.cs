@@ -32,6 +32,23 @@ namespace RCEdit.Tests.Editor
         }
 
         [Fact]
+        public void MovedLayerKeepsItsPlace()
+        {
+            Project project = TestLibrary.NewProject();
+            Layer home = project.Layers[0];
+            Layer first = new Layer { Key = "1", Type = LayerType.TopLayer, LayerGuiPosition = 1 };
+            Layer second = new Layer { Key = "2", Type = LayerType.TopLayer, LayerGuiPosition = 2 };
+            project.Layers.Add(first);
+            project.Layers.Add(second);
+
+            // What the section does when the second layer is moved up: each layer takes its new index.
+            Layer[] shown = { home, second, first };
+            for (int i = 0; i < shown.Length; i++) shown[i].LayerGuiPosition = i;
+
+            Assert.Equal(new[] { 0, 1, 2 }, shown.Select(l => l.LayerGuiPosition));
+        }
+
+        [Fact]
         public void PreviewShowsTheWorkingLanguageOnly()
         {
             Project project = TestLibrary.NewProject();
