@@ -20,7 +20,7 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI.Scheduler
         {
             HeatingModes = new ObservableCollection<HeatingMode>();
             HeatingModes.CollectionChanged += Changed;
-            Colors = new ColorCollection();
+            Colors = new ObservableCollection<ColorSetup>();
             Colors.CollectionChanged += Changed;
             AlternateColors = new ObservableCollection<ColorSetup>();
         }
@@ -129,23 +129,6 @@ namespace Butler.Library.Processors.GUI.Scheduler_GUI.Scheduler
         private static XAttribute Number(float value)
         {
             return new XAttribute("Value", value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
-        // One colour per value: adding a colour for a value already present replaces it.
-        private class ColorCollection : ObservableCollection<ColorSetup>
-        {
-            protected override void InsertItem(int index, ColorSetup item)
-            {
-                for (int i = 0; i < Count; i++)
-                {
-                    if (this[i].Value == item.Value)
-                    {
-                        SetItem(i, item);
-                        return;
-                    }
-                }
-                base.InsertItem(index, item);
-            }
         }
     }
 }
