@@ -38,7 +38,7 @@ namespace RCEdit.Controls
         /// that focus came from there by keyboard.
         /// </summary>
         private bool _FromLangEditor = false;
-        private bool _HeaderHandlerRegistered = false;
+        private static bool _HeaderHandlerRegistered = false;
 
         public Scenes()
         {
@@ -66,11 +66,12 @@ namespace RCEdit.Controls
             }
 
             mGrid = new XamDataGrid();
-            // RegisterClassHandler applies to every LabelPresenter of the class and adds one more
-            // handler on each call, so it is registered once per view, not on every rebuild.
+            // RegisterClassHandler applies to every LabelPresenter of the class, adds one more
+            // handler on each call and cannot be undone, so it is registered once for all views; it
+            // hands the event to the view that shows the header.
             if (!_HeaderHandlerRegistered)
             {
-                EventManager.RegisterClassHandler(typeof(LabelPresenter), FrameworkElement.ContextMenuOpeningEvent, new ContextMenuEventHandler(OnHeaderContextMenuOpening));
+                EventManager.RegisterClassHandler(typeof(LabelPresenter), FrameworkElement.ContextMenuOpeningEvent, new ContextMenuEventHandler(OnAnyHeaderContextMenuOpening));
                 _HeaderHandlerRegistered = true;
             }
             mGrid.GroupByAreaLocation = GroupByAreaLocation.AboveDataArea;
@@ -701,6 +702,15 @@ namespace RCEdit.Controls
             InitializeDataTable();
             LoadData();
             SetFocusOnLastScene();
+        }
+
+        static void OnAnyHeaderContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            DependencyObject view = sender as DependencyObject;
+            while (null != view && !(view is Scenes))
+                view = System.Windows.Media.VisualTreeHelper.GetParent(view);
+            if (null != view)
+                ((Scenes)view).OnHeaderContextMenuOpening(sender, e);
         }
 
         void OnHeaderContextMenuOpening(object sender, ContextMenuEventArgs e)
