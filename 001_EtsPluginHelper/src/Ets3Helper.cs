@@ -42,49 +42,49 @@ namespace Ets.Plugin.Helper
         {
             switch (communicationObjectLength)
             {
-                case (short)0:
+                case 0:
                     return 1;
 
-                case (short)1:
+                case 1:
                     return 2;
 
-                case (short)2:
+                case 2:
                     return 3;
 
-                case (short)3:
+                case 3:
                     return 4;
 
-                case (short)4:
+                case 4:
                     return 5;
 
-                case (short)5:
+                case 5:
                     return 6;
 
-                case (short)6:
+                case 6:
                     return 7;
 
-                case (short)7:
+                case 7:
                     return 8;
 
-                case (short)8:
+                case 8:
                     return 16;
 
-                case (short)9:
+                case 9:
                     return 24;
 
-                case (short)10:
+                case 10:
                     return 32;
 
-                case (short)11:
+                case 11:
                     return 48;
 
-                case (short)12:
+                case 12:
                     return 64;
 
-                case (short)13:
+                case 13:
                     return 80;
 
-                case (short)14:
+                case 14:
                     return 112;
             }
 
