@@ -446,7 +446,7 @@ namespace Ets.Plugin.Helper
 					// find unused group address
 					while (true) {
 						// Addresses created before this point stay on the device.
-						if (adr > 255) throw new Exception(Props.Error_MaximumGroupAddressValueExceeded);
+						if (adr > GroupAddress.MAX_ADDRESS) throw new Exception(Props.Error_MaximumGroupAddressValueExceeded);
 						// Occupied numbers are skipped. adr carries over between objects, so each
 						// object gets a distinct number.
 						IGroupAddress etsGroupAddress = (etsMiddleGroup.GroupAddresses as IGroupAddresses)[string.Format("$(Address)={0}", adr)];
@@ -454,11 +454,11 @@ namespace Ets.Plugin.Helper
 							// add group address
 							string name = group + etsDco.Name;
 							// Names are cut to 50 characters.
-							if (name.Length > 50) name = name.Remove(50);
+							if (name.Length > GroupAddress.MAX_NAME_LENGTH) name = name.Remove(GroupAddress.MAX_NAME_LENGTH);
 							etsGroupAddress = (etsMiddleGroup.GroupAddresses as IGroupAddresses).Add(adr, name);
 
 							// create association
-							IAssociation etsAssociation = (etsDco.Associations as IAssociations).Add(etsGroupAddress);
+							(etsDco.Associations as IAssociations).Add(etsGroupAddress);
 							adr++;
 
 							break;

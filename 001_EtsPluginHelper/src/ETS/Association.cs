@@ -65,7 +65,7 @@ namespace Ets.Plugin.Helper.ETS
 			GroupAddress groupAddress = new GroupAddress(etsGroupAdress.Name, etsGroupAdress.Description, middleGroup, (short)etsGroupAdress.Address);
 
 			return new Association(groupAddress)
-				{ Send = etsAsso.Send, GroupAddress = groupAddress };
+				{ Send = etsAsso.Send };
 		}
 	}
 }

@@ -80,8 +80,7 @@ namespace Ets.Plugin.Helper.ETS
 		{
 			// Query form: $(Address)="2". The result is null when nothing matches.
 			string searchString = "$(Address)=\"" + Address + "\"";
-			object o = (etsMainGroup.MiddleGroups as IMiddleGroups)[searchString];
-			return o as IMiddleGroup;
+			return (etsMainGroup.MiddleGroups as IMiddleGroups)[searchString] as IMiddleGroup;
 		}
 	}
 }
