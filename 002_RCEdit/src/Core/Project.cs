@@ -687,7 +687,7 @@ namespace RCEdit.Core
                         Scene schedScene = interval.Value as Scene;
                         // Compared as object references, so scheduler intervals match only this
                         // exact Scene instance.
-                        if (schedScene != null && (object)schedScene == (object)scene)
+                        if (schedScene != null && schedScene == scene)
                         {
                             return true;
                         }
@@ -753,7 +753,7 @@ namespace RCEdit.Core
                     Channel chInterval = scenario.Reference as Channel;
                     // Scheduler scenarios refer to a channel by instance, so identity is compared
                     // here.
-                    if (chInterval != null && (object)chInterval == (object)channel)
+                    if (chInterval != null && chInterval == channel)
                     {
                         return true;
                     }
@@ -799,7 +799,7 @@ namespace RCEdit.Core
                     foreach (SchedulerInterval interval in scenario.Intervals)
                     {
                         Scene scene = interval.Value as Scene;
-                        if (scene != null && (object)scene == (object)delScene)
+                        if (scene != null && scene == delScene)
                         {
                             interval.Value = null;
                         }
@@ -1632,7 +1632,7 @@ namespace RCEdit.Core
 
         internal void ReadEtsCommunicationObjects(Ets.Plugin.Helper.Interface.IModifyDevice device)
         {
-            if ((object)device == null) return;
+            if (device == null) return;
 
             SplashTrace.TraceEvent(TraceEventType.Start, MAX_ETS_COMOBJ_NAME_LENGTH, Properties.Resources.TraceReadETSObjects);
 
@@ -1653,7 +1653,7 @@ namespace RCEdit.Core
 
         internal void WriteEtsCommunicationObjects(Ets.Plugin.Helper.Interface.IModifyDevice device)
         {
-            if ((object)device == null) return;
+            if (device == null) return;
             if (EtsDeviceCommunicationObjects == null) return;
 
             SplashTrace.TraceEvent(TraceEventType.Start, 40, Properties.Resources.TraceWriteETSObjects);
