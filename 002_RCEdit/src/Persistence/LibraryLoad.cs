@@ -1025,7 +1025,7 @@ namespace RCEdit.Persistence
 			    }
 			    catch (Exception e)
 			    {
-                    log.ErrorFormat("LoadOutputParameters: key={0} error={1}", (object)k, (object)e.Message);
+                    log.ErrorFormat("LoadOutputParameters: key={0} error={1}", k, e.Message);
                     throw new Exception("Error while loading output parameters (key=" + k + ")!", e);
 			    }
             }
