@@ -1634,7 +1634,7 @@ namespace RCEdit.Core
         {
             if (device == null) return;
 
-            SplashTrace.TraceEvent(TraceEventType.Start, MAX_ETS_COMOBJ_NAME_LENGTH, Properties.Resources.TraceReadETSObjects);
+            SplashTrace.TraceEvent(TraceEventType.Start, 50, Properties.Resources.TraceReadETSObjects);
 
             // The list is read from the device only while it is empty. A project that already
             // holds communication objects, including a loaded one, keeps its list.
@@ -1648,7 +1648,7 @@ namespace RCEdit.Core
                 }
             }
 
-            SplashTrace.TraceEvent(TraceEventType.Stop, MAX_ETS_COMOBJ_NAME_LENGTH, Properties.Resources.TraceReadETSObjects);
+            SplashTrace.TraceEvent(TraceEventType.Stop, 50, Properties.Resources.TraceReadETSObjects);
         }
 
         internal void WriteEtsCommunicationObjects(Ets.Plugin.Helper.Interface.IModifyDevice device)
