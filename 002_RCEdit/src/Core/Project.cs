@@ -1288,8 +1288,7 @@ namespace RCEdit.Core
             IEnumerable<Layer> topLayers = GetVisibleLayers().Where(layer => (LayerType.TopLayer).Equals(layer.Type)).OrderBy(layer => layer.LayerGuiPosition);
             if (topLayers.Count() > 0)
             {
-                Layer home = topLayers.ElementAt(0);
-                return home;
+                return topLayers.ElementAt(0);
             }
 
             return null;

@@ -1576,8 +1576,7 @@ namespace RCEdit.Persistence
             {
                 if (null != controlTypeNode.Attributes[attribute])
                 {
-                    object v = Enum.Parse(typeof(ItemStyle), controlTypeNode.Attributes[attribute].Value);
-                    return (ItemStyle)v;
+                    return (ItemStyle)Enum.Parse(typeof(ItemStyle), controlTypeNode.Attributes[attribute].Value);
                 }
             }
             catch(Exception)

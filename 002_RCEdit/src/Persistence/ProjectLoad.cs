@@ -283,8 +283,7 @@ namespace RCEdit.Persistence
                 {
                     throw new Exception("Channel assignment not possible.");
                 }
-                ChannelDefinition channelDefinition = def.First();
-                channel.Definition = channelDefinition;
+                channel.Definition = def.First();
             }
             //add not exists channels in project 
             foreach (ChannelDefinition def in Library.Instance.Channels)
