@@ -567,13 +567,13 @@ namespace RCEdit.Core
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                for (int layerIndex = 0; layerIndex < Languages.Count; layerIndex++)
+                for (int languageIndex = 0; languageIndex < Languages.Count; languageIndex++)
                 {
-                    Language layer = Languages[layerIndex];
-                    for (int searchIndex = layerIndex + 1; searchIndex < Languages.Count; searchIndex++)
+                    Language language = Languages[languageIndex];
+                    for (int searchIndex = languageIndex + 1; searchIndex < Languages.Count; searchIndex++)
                     {
                         Language lang = Languages[searchIndex];
-                        if (lang.Equals(layer))
+                        if (lang.Equals(language))
                         {
                             Languages.RemoveAt(searchIndex);
                             searchIndex--;
