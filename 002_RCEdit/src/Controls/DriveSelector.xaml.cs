@@ -74,7 +74,7 @@ namespace RCEdit.Controls
                 // presenter that applied it.
                 CheckBox c = (CheckBox)tp.FindName("CheckB", cPresenter);
                 c.Tag = tmpDriveList[i];
-                if (null != (object)c)
+                if (null != c)
                     CheckBoxes.Add(c);
             }
             
@@ -129,7 +129,7 @@ namespace RCEdit.Controls
         private void CheckB_Checked(object sender, RoutedEventArgs e)
         {
             CheckBox c = sender as CheckBox;
-            if (null != (object)c)
+            if (null != c)
             { 
                 // Get tag
                 DriveInfo dt = c.Tag as DriveInfo;
@@ -146,7 +146,7 @@ namespace RCEdit.Controls
         private void CheckB_Unchecked(object sender, RoutedEventArgs e)
         {
             CheckBox c = sender as CheckBox;
-            if (null != (object)c)
+            if (null != c)
             {
                 // Get tag
                 DriveInfo dt = c.Tag as DriveInfo;
