@@ -684,7 +684,7 @@ namespace RCEdit.Controls
                 }
 
                 // Monitor parameter collection changes.
-                ((Device)Persistence.Library.Instance.ETSDevice).TopParameters.CollectionChanged += TopParameters_CollectionChanged;
+                Persistence.Library.Instance.ETSDevice.TopParameters.CollectionChanged += TopParameters_CollectionChanged;
 
                 // Map parameter editor to RoomControllerEditor
                 if (!_IsLoadedFlag)
@@ -717,7 +717,7 @@ namespace RCEdit.Controls
 
             langEditor.ItemUpdated -= langEditor_ItemUpdated;
 
-            ((Device)Persistence.Library.Instance.ETSDevice).TopParameters.CollectionChanged -= TopParameters_CollectionChanged;
+            Persistence.Library.Instance.ETSDevice.TopParameters.CollectionChanged -= TopParameters_CollectionChanged;
         }
 
         /// <summary>
@@ -1131,7 +1131,7 @@ namespace RCEdit.Controls
 
                 if (null != channel)
                 {
-                    Label lbl = FindChannelType(sender as Channel);
+                    Label lbl = FindChannelType(channel);
 
                     lbl.Content = channel.ValueDisplay;
                 }
@@ -1267,7 +1267,7 @@ namespace RCEdit.Controls
 
             if (e.Key == Key.Return)
             {
-                ChannelNameRefresh((TextBox)sender, true);
+                ChannelNameRefresh(txt, true);
             }
             else
             {
@@ -1511,7 +1511,7 @@ namespace RCEdit.Controls
                     else
                     {
                         // rollback device parameters
-                        ((Device)Persistence.Library.Instance.ETSDevice).RollbackParameterValues();
+                        Persistence.Library.Instance.ETSDevice.RollbackParameterValues();
                         _SaveParameterValues = false;
                     }
                 }
@@ -1522,7 +1522,7 @@ namespace RCEdit.Controls
                 {
                     // save parameters values
                     ch.PreserveETSDependencyParameters(ctrlSender);
-                    ((Device)Persistence.Library.Instance.ETSDevice).CacheParameterValues();
+                    Persistence.Library.Instance.ETSDevice.CacheParameterValues();
                 }
 
                 // Refresh status.
