@@ -434,9 +434,9 @@ namespace RCEdit.Controls
         /// </summary>
         private int GetNextSceneKey()
         {
-            if (_ActiveProject.Scenes.Count < 64)
+            if (_ActiveProject.Scenes.Count < Project.MAX_SCENE_NR)
             {
-                for (int i = 0; i < 64; i++)
+                for (int i = 0; i < Project.MAX_SCENE_NR; i++)
                 {
                     bool bExists = false;
                     foreach (Scene sc in _ActiveProject.Scenes)
