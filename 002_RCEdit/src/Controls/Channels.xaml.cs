@@ -168,7 +168,7 @@ namespace RCEdit.Controls
             langEditor.Languages = _ActiveProject.Languages;
 
             DataRow row;
-            bool flag;
+            bool rowExists;
             string key;
 
             // Loop over project channels.
@@ -179,18 +179,18 @@ namespace RCEdit.Controls
                 item.PropertyChanged += item_PropertyChanged;
                 // Set to false only when a new row is built, so that only new rows are added to
                 // mDataTable further down.
-                flag = true;
+                rowExists = true;
                 // Drops the first 8 characters of the channel key and uses the rest as the row key
                 // shown in the "#" column. A key shorter than 8 characters makes Substring throw.
                 key = item.Key.Substring(8);
                 // Reuses the existing row when LoadData runs again (on project load or an options
-                // change), so the controls and their event handlers are not created twice. flag
+                // change), so the controls and their event handlers are not created twice. rowExists
                 // records whether the row already sits in the table.
                 row = FindDataRow(key);
 
                 if (null == row)
                 {
-                    flag = false;
+                    rowExists = false;
                     row = mDataTable.NewRow();
                     row["Key"] = key;
                 }
@@ -262,7 +262,7 @@ namespace RCEdit.Controls
                 lblType.Tag = item;
 
                 // Add rows to data table
-                if (!flag)
+                if (!rowExists)
                 {
                     // A new row is added only after all its cells are filled, so the grid never
                     // shows a half-built row.
