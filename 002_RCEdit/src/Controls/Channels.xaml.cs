@@ -796,11 +796,9 @@ namespace RCEdit.Controls
         /// <param name="e"></param>
         private void ParamEditor_ParameterGotFocus(object sender, DevParametersEventArgs e)
         {
-            DeviceParameter dev = e.Device;
-
             // null means show the value without writing it. Only ParamEditor_TextEntered passes a
             // new value to store.
-            UpdateTextParametersEditors(dev, null);
+            UpdateTextParametersEditors(e.Device, null);
         }
 
         /// <summary>
@@ -810,9 +808,7 @@ namespace RCEdit.Controls
         /// <param name="e"></param>
         private void ParamEditor_TextEntered(object sender, DevParamNewValueEventArgs e)
         {
-            DeviceParameter dev = e.Device;
-
-            UpdateTextParametersEditors(dev, e.TextValue);
+            UpdateTextParametersEditors(e.Device, e.TextValue);
 
             // The status is refreshed after the value is written, because a text parameter can
             // affect channel validation.
@@ -972,8 +968,7 @@ namespace RCEdit.Controls
 
             // One shared style centers the content of the Key and Active cells. Non-editable cells
             // do not take a style any other way.
-            Setter setter = new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Center);
-            style.Setters.Add(setter);
+            style.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Center));
 
             // The fixed widths here are given as min = max, so AutoFit cannot resize these
             // columns. Name is the only column that is left flexible.
@@ -1013,9 +1008,7 @@ namespace RCEdit.Controls
             // Memorize most recent state
             Project.ActiveProject.Modifiers.SaveState();
 
-            Channel current = GetCurrentSelectedChannel();
-
-            UpdateChannelEditors(current);
+            UpdateChannelEditors(GetCurrentSelectedChannel());
 
             // Set back to most recent state
             Project.ActiveProject.Modifiers.ResetToSavedState();
@@ -1028,11 +1021,9 @@ namespace RCEdit.Controls
         /// <param name="e"></param>
         private void mGrid_SelectedItemsChanged(object sender, SelectedItemsChangedEventArgs e)
         {
-            Channel current = GetCurrentSelectedChannel();
-
             // No save and restore of modifier state happens here, unlike in the GotFocus and
             // CellActivated handlers.
-            UpdateChannelEditors(current);
+            UpdateChannelEditors(GetCurrentSelectedChannel());
         }
 
         /// <summary>
@@ -1045,9 +1036,7 @@ namespace RCEdit.Controls
             // Memorize previous state
             Project.ActiveProject.Modifiers.SaveState();
 
-            Channel current = GetCurrentSelectedChannel();
-
-            UpdateChannelEditors(current);
+            UpdateChannelEditors(GetCurrentSelectedChannel());
 
             // Set focus on cell first.
             System.Windows.Controls.Control c = e.Cell.ConvertedValue as System.Windows.Controls.Control;
