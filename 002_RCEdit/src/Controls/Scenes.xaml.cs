@@ -118,8 +118,7 @@ namespace RCEdit.Controls
             // which changes the project itself.
             if (_ActiveProject.Scenes.Count == 0)
             {
-                Scene firstScene = new Scene("0");
-                _ActiveProject.Scenes.Add(firstScene);
+                _ActiveProject.Scenes.Add(new Scene("0"));
             }
             foreach (Scene sc in _ActiveProject.Scenes)
             {
@@ -956,12 +955,10 @@ namespace RCEdit.Controls
 
         private void btnAddScene_Click(object sender, RoutedEventArgs e)
         {
-            Scene scene = null;
             int key = GetNextSceneKey();
             if (key > -1)
             {
-                scene = new RCEdit.Core.Scene(key.ToString());
-                _ActiveProject.Scenes.Add(scene);
+                _ActiveProject.Scenes.Add(new RCEdit.Core.Scene(key.ToString()));
                 ReloadGridContent();
 
             }
