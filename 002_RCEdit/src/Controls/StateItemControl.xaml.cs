@@ -55,15 +55,13 @@ namespace RCEdit.Controls
                     this.imgToolTip.Visibility = Visibility.Visible;
                     setToolTip(toolTipText);
                     
-                    BitmapImage warningicon_source = new BitmapImage(new Uri("pack://application:,,,/RCEdit;component/Resources/Images/icon_warning.gif"));
-                    this.stateItemImage.Source = warningicon_source;
+                    this.stateItemImage.Source = new BitmapImage(new Uri("pack://application:,,,/RCEdit;component/Resources/Images/icon_warning.gif"));
                     break;
                 case ItemStatus.Error:
                     this.imgToolTip.Visibility = Visibility.Visible;
                     setToolTip(toolTipText);
       
-                    BitmapImage erroricon_source = new BitmapImage(new Uri("pack://application:,,,/RCEdit;component/Resources/Images/icon_error.gif"));
-                    this.stateItemImage.Source = erroricon_source;
+                    this.stateItemImage.Source = new BitmapImage(new Uri("pack://application:,,,/RCEdit;component/Resources/Images/icon_error.gif"));
                     break;
             }
         }
