@@ -69,10 +69,9 @@ namespace RCEdit.Controls
                 // Loaded and not from the constructor.
                 ListBoxItem lItem = (ListBoxItem)DriveList.ItemContainerGenerator.ContainerFromIndex(i);
                 ContentPresenter cPresenter = FindVisualChild<ContentPresenter>(lItem);
-                DataTemplate tp = cPresenter.ContentTemplate;
                 // The check box is named inside the template, so it can only be found through the
                 // presenter that applied it.
-                CheckBox c = (CheckBox)tp.FindName("CheckB", cPresenter);
+                CheckBox c = (CheckBox)cPresenter.ContentTemplate.FindName("CheckB", cPresenter);
                 c.Tag = tmpDriveList[i];
                 if (null != c)
                     CheckBoxes.Add(c);
