@@ -120,8 +120,7 @@ namespace RCEdit.Controls
                 if (!LastValue.Equals(valueText.Text))
                 {
                     int valueTest;
-                    string strValue = ExtractValue();
-                    if (int.TryParse(strValue, out valueTest))
+                    if (int.TryParse(ExtractValue(), out valueTest))
                     {
                         // Min and Max themselves are allowed values.
                         if (valueTest > Max || valueTest < Min)
