@@ -115,8 +115,7 @@ namespace RCEdit.Controls
             {
                 // Every file in the folder is loaded and checked; incompatible ones are left out
                 // of the list rather than removed.
-                string[] importedFRMFiles = Directory.GetFiles(firmwareDirPath);
-                foreach (string fileName in importedFRMFiles)
+                foreach (string fileName in Directory.GetFiles(firmwareDirPath))
                 {
                     Firmware f = new Firmware(fileName);
                     if (Library.Instance.DefaultFirmware.IsCompatible(f))
