@@ -699,8 +699,6 @@ namespace RCEdit.Layer_GUI
                 {
                     if (layer.Type != this.Type)
                     {
-                        var source = e.Source as ListView;
-
                         // first the layer has to be removed from the current section
                         ((ObservableCollection<Layer>)((ListView)e.Source).ItemsSource).Remove(layer);
 
@@ -946,9 +944,7 @@ namespace RCEdit.Layer_GUI
             {
                 if (hit.VisualHit is FrameworkElement)
                 {
-                    var context = (hit.VisualHit as FrameworkElement).DataContext;
-
-                    item = context;
+                    item = (hit.VisualHit as FrameworkElement).DataContext;
                 }
             }
 
