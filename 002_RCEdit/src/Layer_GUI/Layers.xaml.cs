@@ -857,7 +857,7 @@ namespace RCEdit.Layer_GUI
         private void OpenWeatherConfigDialog(object sender, RoutedEventArgs e)
         {
             WeatherConfigurationWindow weatherConfig = new WeatherConfigurationWindow();
-            bool? dialogResult = weatherConfig.ShowDialog();
+            weatherConfig.ShowDialog();
         }
         #region helper functions
         private object GetItemAtLocation(Point location, Visual control)
@@ -869,8 +869,7 @@ namespace RCEdit.Layer_GUI
             {
                 if (val.VisualHit is FrameworkElement)
                 {
-                    object fe = (val.VisualHit as FrameworkElement).DataContext;
-                    result = fe;
+                    result = (val.VisualHit as FrameworkElement).DataContext;
                 }
             }
             return result;
@@ -1115,7 +1114,6 @@ namespace RCEdit.Layer_GUI
                         BitmapSource winfmap = im.Source as BitmapSource;
                         if (null != winfmap)
                         {
-                            int width = winfmap.PixelWidth;
                             int height = winfmap.PixelHeight;
                             System.Drawing.Imaging.PixelFormat pf;
 
