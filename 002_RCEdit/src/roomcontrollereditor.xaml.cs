@@ -489,8 +489,7 @@ namespace RCEdit
 
             try
             {
-                Assembly assembl = Assembly.LoadFrom(assemblyFile);
-                return assembl;
+                return Assembly.LoadFrom(assemblyFile);
             }
             catch
             {
