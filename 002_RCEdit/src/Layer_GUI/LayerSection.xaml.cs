@@ -876,7 +876,7 @@ namespace RCEdit.Layer_GUI
             // item therefore changes nothing. Any exception leaves the selection as it was.
             try
             {
-                var container = control.ItemContainerGenerator.ContainerFromItem(item) as DependencyObject;
+                var container = control.ItemContainerGenerator.ContainerFromItem(item);
                 if (container == null)
                 {
                     if (control.Items.Contains(item))
