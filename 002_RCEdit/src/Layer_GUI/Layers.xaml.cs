@@ -893,11 +893,11 @@ namespace RCEdit.Layer_GUI
             // warnings in the shown status.
             if (ShowWarnings)
             {
-                GenerationErrorHandler hasErrors = item.GetContentErrors(ActiveLayer.DisplaySize, ActiveLayer.Name);
-                if (hasErrors.Count > 0)
+                GenerationErrorHandler errors = item.GetContentErrors(ActiveLayer.DisplaySize, ActiveLayer.Name);
+                if (errors.Count > 0)
                 {
-                    ItemStatus status = hasErrors.IsError ? ItemStatus.Error : ItemStatus.Warning;
-                    ctrl.SetStatusControl(status, hasErrors.FormatErrors(false));
+                    ItemStatus status = errors.IsError ? ItemStatus.Error : ItemStatus.Warning;
+                    ctrl.SetStatusControl(status, errors.FormatErrors(false));
                 }
                 else
                 {
