@@ -203,8 +203,7 @@ namespace RCEdit.Core {
                                 processedGroups.Add(linkedGroupKey);
                             }
                         }
-                        FunctionGUIReference enclosingMenu = new FunctionGUIReference(dynamicCtrlLayer, refObject);
-                        DropCheckControlLayer(enclosingMenu, li, sourceLayer);
+                        DropCheckControlLayer(new FunctionGUIReference(dynamicCtrlLayer, refObject), li, sourceLayer);
                     }
                 }
             }
@@ -316,8 +315,7 @@ namespace RCEdit.Core {
                             +refCh.DisplayName + "' conditions and more than one function is available!");
                     }
                     li.TargetLayer=null;
-                    Function fn=functions.First();
-                    li.Function=fn;
+                    li.Function=functions.First();
             }
             else {
                 string referenceKey=this.FunctionReference.GetReferenceKey();
@@ -564,8 +562,7 @@ namespace RCEdit.Core {
                 return null;
             // The later OrderByDescending becomes the primary sort, so layers are grouped by
             // LayerTemplate in descending order and then ordered by LayerID within each group.
-            List<Layer> l = Project.ActiveProject.Layers.Where(layer => groupKey.Equals(layer.GroupKey)).OrderBy(layer => layer.LayerID).OrderByDescending(layer => layer.LayerTemplate).ToList<Layer>();
-            return l;
+            return Project.ActiveProject.Layers.Where(layer => groupKey.Equals(layer.GroupKey)).OrderBy(layer => layer.LayerID).OrderByDescending(layer => layer.LayerTemplate).ToList<Layer>();
         }
 
         public static List<Layer> GetMessageLayers() {
@@ -612,8 +609,7 @@ namespace RCEdit.Core {
                 // localization step. A text set from an ETS parameter still runs SyncText.
                 if (null != li.TextDependency && null!=refObject) {
                     if ("ETSParameter".Equals(li.TextDependency.Type)) {
-                        LocalizedResource r = null;
-                        r = refObject.GetDevParameterLocalizedValue(li.TextDependency.ParameterKey);
+                        LocalizedResource r = refObject.GetDevParameterLocalizedValue(li.TextDependency.ParameterKey);
                         if (null != r) {
                             li.Texts=r;
                         }
@@ -667,12 +663,10 @@ namespace RCEdit.Core {
                 }
                 // FunctionDataReferences
                 if (!String.IsNullOrEmpty(li.SubFunctionType) && null != referenceObject) {
-                    string functionType=li.SubFunctionType;
                     if (null != refObject) {
                         // process with device function !
                         // this function temp data=copy of data in device
-                        Function funcByType = refObject.GetFunctionBySubtype(li.SubFunctionType);
-                        li.Function = funcByType;
+                        li.Function = refObject.GetFunctionBySubtype(li.SubFunctionType);
                         li.FunctionDataReference = refObject;
                     }
                 }
