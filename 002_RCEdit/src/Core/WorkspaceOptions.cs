@@ -411,8 +411,7 @@ namespace RCEdit.Core
             WeatherDisplayMode wm = Library.Instance.WeatherSettings.CurrentDisplayMode;
             if(null!=wm) 
             {
-                int id=wm.ID;
-                Properties.Settings.Default.WeatherDisplayModeID = id;
+                Properties.Settings.Default.WeatherDisplayModeID = wm.ID;
             }
             else Properties.Settings.Default.WeatherDisplayModeID = -1;
 
