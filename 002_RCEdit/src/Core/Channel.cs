@@ -288,8 +288,7 @@ namespace RCEdit.Core
                 // wins.
                 if (query.Count() > 0)
                 {
-                    DeviceParameter dp = query.First();
-                    return dp;
+                    return query.First();
                 }
                 return null;
             }
