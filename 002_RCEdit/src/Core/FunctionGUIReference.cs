@@ -138,8 +138,7 @@ namespace RCEdit.Core
                     // returned.
                     try
                     {
-                        string refname2 = refname ?? "";
-                        res = String.Format(mfunc.NameFormat, refname2);
+                        res = String.Format(mfunc.NameFormat, refname ?? "");
                     }
                     catch (Exception e)
                     {
