@@ -73,8 +73,7 @@ namespace RCEdit.Core {
             }
             set {
                 if( _UseLocalization ) {
-                    string activeLang = ActiveLanguage;
-                    LocalizedValue.SetString(activeLang, value, true);
+                    LocalizedValue.SetString(ActiveLanguage, value, true);
                 }
                 else {
                     _Value = value;
@@ -100,8 +99,7 @@ namespace RCEdit.Core {
         /// Gets the value of a specified language.
         /// </summary>
         public string GetValue(string lang) {
-            string value = LocalizedValue.GetString(lang);
-            return null != value ? value : null;
+            return LocalizedValue.GetString(lang);
         }
         #region Implementation of ICloneable
 
