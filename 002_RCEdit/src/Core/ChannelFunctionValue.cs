@@ -17,8 +17,7 @@ namespace RCEdit.Core
 
        public object Clone()
         {
-            ChannelFunctionValue newChannelValue = (ChannelFunctionValue)this.MemberwiseClone();
-            return newChannelValue;
+            return this.MemberwiseClone();
         }
 
         /// <summary>
