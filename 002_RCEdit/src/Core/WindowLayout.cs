@@ -72,8 +72,7 @@ namespace RCEdit.Core
 
             if (window != null)
             {
-                List<DependencyObject> lstDepObjs = new List<DependencyObject>();
-                lstDepObjs = VisualDownwardSearch<Infragistics.Windows.DockManager.XamDockManager>(window);
+                List<DependencyObject> lstDepObjs = VisualDownwardSearch<Infragistics.Windows.DockManager.XamDockManager>(window);
                 
                 foreach (DependencyObject obj in lstDepObjs)
                 {
@@ -154,7 +153,6 @@ namespace RCEdit.Core
         /// <param name="lstDepObjs">The list the found elements are added to.</param>
         private static void LogicalDownwardSearch<T>(DependencyObject source, List<DependencyObject> lstDepObjs)
         {
-            var children = LogicalTreeHelper.GetChildren(source);
             // Logical children may be plain objects such as strings; only DependencyObjects are
             // matched and recursed into.
             foreach (var child in LogicalTreeHelper.GetChildren(source))
