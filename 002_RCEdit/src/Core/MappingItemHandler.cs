@@ -221,8 +221,7 @@ namespace RCEdit.Core
                     if (item.Value.Info.Equals(text)) return item.Value.ID;
                 }
             }
-            int id = AddItemToMapping(text, itemsDesc);
-            return id;
+            return AddItemToMapping(text, itemsDesc);
         }
 
         private string FormatTextFromLocalizedResource(LocalizedResource texts, string languageID)
