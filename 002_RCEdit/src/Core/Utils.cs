@@ -107,9 +107,7 @@ namespace RCEdit.Core
             string[] relativeParts = new string[relativePath.Count];
             relativePath. CopyTo(relativeParts, 0);
 
-            string newPath = string.Join(Path.DirectorySeparatorChar.ToString(), relativeParts);
-
-            return newPath;
+            return string.Join(Path.DirectorySeparatorChar.ToString(), relativeParts);
         }
 
         public static void ConfigureLogSettings(string configFileDirectory, string setupBasePath, string outputBasePath)
