@@ -218,7 +218,7 @@ namespace RCEdit.Core
                         if (FunctionValueEditorType.List.Equals(format.EditorType))
                         {
                             ObservableCollection<FunctionValue> fncVals = format.ListValues;
-                            IEnumerable<string> vals = fncVals.Cast<FunctionValue>().Where(fv => fv.Value.Equals(chFncVal.Val)).Select(fv => fv.Name);
+                            IEnumerable<string> vals = fncVals.Where(fv => fv.Value.Equals(chFncVal.Val)).Select(fv => fv.Name);
                             if (vals.Count() > 0)
                             {
                                 val = vals.FirstOrDefault();
