@@ -56,25 +56,25 @@ namespace RCEdit.SchedulerEditors
         /// <value>The values.</value>
         public ChannelValue Values
         {
-            get { return this.jv; }
-            set { this.jv = value; }
+            get { return this._Values; }
+            set { this._Values = value; }
         }
 
         public bool IsUsageCheckVisible
         {
-            get { return this.jw; }
-            set { this.jw = value; }
+            get { return this._IsUsageCheckVisible; }
+            set { this._IsUsageCheckVisible = value; }
         }
 
         public bool KeepFocus
         {
             get
             {
-                return jx;
+                return _KeepFocus;
             }
             set
             {
-                jx = value;
+                _KeepFocus = value;
             }
         }
 
@@ -534,9 +534,9 @@ namespace RCEdit.SchedulerEditors
 
         #region Fields (2) 
 
-        private RCEdit.Core.ChannelValue jv;
-        private bool jw;
-        private bool jx;
+        private RCEdit.Core.ChannelValue _Values;
+        private bool _IsUsageCheckVisible;
+        private bool _KeepFocus;
 
         #endregion Fields 
     }
