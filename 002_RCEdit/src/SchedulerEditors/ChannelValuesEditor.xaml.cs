@@ -436,9 +436,8 @@ namespace RCEdit.SchedulerEditors
                 // TryParse leaves 0, so the spinner shows whole numbers.
                 if (hint.StartsWith("DecimalPlaces="))
                 {
-                    string tmpVal = hint.Replace("DecimalPlaces=", "");
                     int val;
-                    int.TryParse(tmpVal, out val);
+                    int.TryParse(hint.Replace("DecimalPlaces=", ""), out val);
                     numUpDwn.DecimalPlaces = val;
                 }
             }
