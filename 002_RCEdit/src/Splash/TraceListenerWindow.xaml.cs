@@ -215,9 +215,7 @@ namespace RCEdit.Splash
                                     "." + v.Minor.ToString() +
                                     "." + v.Build.ToString();
 
-            BitmapImage source = null;
-                source = new BitmapImage(new Uri("/RCEdit;component/Resources/Images/logo_fenvarex.png", UriKind.RelativeOrAbsolute));
-            logoImage.Source = source;
+            logoImage.Source = new BitmapImage(new Uri("/RCEdit;component/Resources/Images/logo_fenvarex.png", UriKind.RelativeOrAbsolute));
 
         }
 
