@@ -505,7 +505,7 @@ namespace RCEdit.SchedulerEditors
                 // width.
                 foreach (Visual v in this.StackCannelVals.Children)
                 {
-                    if (v is CheckBox && ((v as CheckBox) == this.mChkUsed))
+                    if (v is CheckBox && v == this.mChkUsed)
                         continue;
 
                     EditorValueControl editVal = v as EditorValueControl;
