@@ -1479,7 +1479,7 @@ namespace RCEdit.Core
                     Language l = Project.ActiveProject.GetLanguage(lang);
                     // Every mapped language must exist in the project. The exception is logged
                     // below and ends the generation.
-                    if (null == (object)l)
+                    if (null == l)
                     {
                         throw new Exception("Project does not have a language with id=" + lang + "!");
                     }
@@ -1712,7 +1712,7 @@ namespace RCEdit.Core
 
         private int To255(string value)
         {
-            if (null != (object)value)
+            if (null != value)
             {
                 try
                 {
@@ -1753,7 +1753,7 @@ namespace RCEdit.Core
                     var depValue = channel.GetDevParameter(fvf.DependencyType);
                     if (null != depValue)
                     {
-                        if (null != (object)fvf.DependencyTypeValues)
+                        if (null != fvf.DependencyTypeValues)
                         {
                             string val = depValue.Value;
                             string genType;
@@ -1809,7 +1809,7 @@ namespace RCEdit.Core
 
                 default:
                     result = val.Val;
-                    if (null != (object)result)
+                    if (null != result)
                     {
                         result = Utils.ConvertNumberValue(result);
                     }
@@ -2697,7 +2697,7 @@ namespace RCEdit.Core
                 }
             }
 
-            if (null == (object)text)
+            if (null == text)
             {
                 text = "";
             }
@@ -2715,7 +2715,7 @@ namespace RCEdit.Core
             string fileNameDef = null;
             var skinBackground = ActiveSkin.GetSkinBackgroundImage(layerItem.Type);
             fileNameDef = CreateButtonForPreviewImage(layerItem, skinBackground, previewImg);
-            if (null != (object)fileNameDef)
+            if (null != fileNameDef)
             {
                 AddPictureToMapping(layerItem, fileNameDef, MappingPictureIDs.PictureType.Default, MappingPictureIDs.PictureType.Selected);
                 return fileNameDef;
@@ -2930,7 +2930,7 @@ namespace RCEdit.Core
             // only holds on fresh handlers before any other picture is mapped; a mismatch throws.
             StreamResourceInfo info = System.Windows.Application.GetResourceStream(new Uri("RCEdit;component/DefaultSymbols.xml", UriKind.RelativeOrAbsolute));
 
-            if (null != (object)info)
+            if (null != info)
             {
                 var stream = info.Stream;
 
