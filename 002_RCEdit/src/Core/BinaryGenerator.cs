@@ -170,8 +170,7 @@ namespace RCEdit.Core
             {
                 // Control lists cycle through their items: with 3 items, counter 4 picks item 1.
                 int cntrlItemIdx = selectCounter % ctrlList.Items.Count;
-                var value = ctrlList.Items[cntrlItemIdx].FileNames.First().Value;
-                return value;
+                return ctrlList.Items[cntrlItemIdx].FileNames.First().Value;
             }
             else
             {
@@ -529,7 +528,7 @@ namespace RCEdit.Core
                                 {
                                     short lengthInBytes;
                                     int typeInt;
-                                    var comObj = GetComObjData(bcuComObj.Number, out lengthInBytes, out typeInt);
+                                    GetComObjData(bcuComObj.Number, out lengthInBytes, out typeInt);
 
                                     xmlw.WriteStartElement("ComObject");
                                     xmlw.WriteAttributeString("ID", bcuComObj.Number.ToString());
@@ -938,8 +937,7 @@ namespace RCEdit.Core
             try
             {
                 param = Project.ActiveProject.GetEtsParamValueByName(name, true);
-                int value = int.Parse(param);
-                return value;
+                return int.Parse(param);
             }
             catch { }
             
@@ -970,8 +968,6 @@ namespace RCEdit.Core
                 var locRes = Persistence.Library.Instance.AlarmSettings.CovertUndefinedMessage();
                 int msgTextId = AddTextToTextMappingList(locRes);
                 xmlw.WriteAttributeString("UndefinedMessageTextID", msgTextId.ToString());
-
-                var outputs = AlarmOutputHandler.OutputElements;
 
                 var alarms = Project.ActiveProject.GetAlarmChannels();
 
@@ -1720,8 +1716,7 @@ namespace RCEdit.Core
                     // Maps a percentage onto a byte range and truncates: "50" gives 127 (from
                     // 127.5), "100" gives 255, "0" gives 0. Null or unparsable text gives 0, and
                     // parsing uses the current culture.
-                    int result = (int)((n / 100d) * 255d);
-                    return result;
+                    return (int)((n / 100d) * 255d);
                 }
                 catch
                 {
@@ -1940,8 +1935,7 @@ namespace RCEdit.Core
         private bool SimulateFunction(LayerItem layerItem)
         {
              Function func = layerItem.Ignore ? null : layerItem.Function;
-             bool result = null != func ? func.ControlGetSetting(ControlTypeFunctionSetting.SimulateFunction) : false;
-             return result;
+             return null != func ? func.ControlGetSetting(ControlTypeFunctionSetting.SimulateFunction) : false;
         }
 
         /// <summary>
@@ -2009,7 +2003,6 @@ namespace RCEdit.Core
                     case FunctionIDs.ChangeLayer:
                         priorityAttr.Add("FunctionParam");
                         Parameter para = crtfunction.GetParameter("Target");
-                        Layer targetLayer = layerItem.TargetLayer;
                         // "Home" targets the home layer. Otherwise the item's own target layer is
                         // used, and a missing one throws.
                         if (null != para && para.Value.Equals("Home"))
@@ -2665,7 +2658,7 @@ namespace RCEdit.Core
                 //when an image is found then we return in any case
                 if (null != previewImg)
                 {
-                    var fileName = CreateAndAssignPictureForPreviewImage(layerItem, previewImg);
+                    CreateAndAssignPictureForPreviewImage(layerItem, previewImg);
                     return;
                 }
 
@@ -2943,11 +2936,6 @@ namespace RCEdit.Core
                 {
                     int id = int.Parse(((System.Xml.XmlNode)node).Attributes["id"].Value);
                     string key = System.IO.Path.GetFullPath(skinImagesPath + ((System.Xml.XmlNode)node).Attributes["name"].Value);
-
-                    PictureMappingItem pmalt = new PictureMappingItem();
-                    pmalt.ID = id;
-                    pmalt.FileName = key;
-
 
                     int idPic = _PictureMappingHandler.AddItemToMapping(key);
                     //testing that id's are in correct sequence
@@ -3319,13 +3307,12 @@ namespace RCEdit.Core
                 //progress bar if any, can be a circle or a line
                 if (isActive)
                 {
-                    bool isActiveStatus = activeStatusIndicator;
                     SkinProgress skinMark = _displaySettings.GetStatusIndicator(layerItem.Type);
                     if (null == skinMark)
                     {
                         throw new Exception("Status indicator setup not available in skin!");
                     }
-                    var progressColor = isActiveStatus ? ActiveSkin.ProgressActiveForeColor : ActiveSkin.ProgressBackColor;
+                    var progressColor = activeStatusIndicator ? ActiveSkin.ProgressActiveForeColor : ActiveSkin.ProgressBackColor;
 
                     //draw progress bar
                     DrawProgressIndicator(g, skinMark, progressColor, width);
@@ -3563,7 +3550,6 @@ namespace RCEdit.Core
         {
             if (null == progress) return;
 
-            bool offsetAvailable = "Bar".Equals(progress.RenderType);
             int xOff = progress.XOffset;
             if (UnusedUINT16 == xOff)
             {
