@@ -380,11 +380,10 @@ namespace RCEdit.Core
             //layer ids for top layers
             foreach (Layer l in _Layers)
             {
-                var l2 = l;
-                if (l2.Type == LayerType.TopLayer)
+                if (l.Type == LayerType.TopLayer)
                 {
-                    l2.LayerID = id++;
-                    alreadyDone.Add(l2);
+                    l.LayerID = id++;
+                    alreadyDone.Add(l);
                 }
             }
             // layer ids for alarm layers
@@ -393,9 +392,8 @@ namespace RCEdit.Core
             {
                 foreach (Layer l in alarmLayers)
                 {
-                    var l2 = l;
-                    l2.LayerID = id++;
-                    alreadyDone.Add(l2);
+                    l.LayerID = id++;
+                    alreadyDone.Add(l);
                 }
             }
             // layer ids for message
@@ -404,9 +402,8 @@ namespace RCEdit.Core
             {
                 foreach (Layer l in messageLayers)
                 {
-                    var l2 = l;
-                    l2.LayerID = id++;
-                    alreadyDone.Add(l2);
+                    l.LayerID = id++;
+                    alreadyDone.Add(l);
                 }
             }
 
@@ -414,10 +411,9 @@ namespace RCEdit.Core
 
             foreach (Layer l in _Layers)
             {
-                var l2 = l;
-                if (!alreadyDone.Contains(l2))
+                if (!alreadyDone.Contains(l))
                 {
-                    l2.LayerID = id++;
+                    l.LayerID = id++;
                 }
             }
         }
@@ -1604,17 +1600,15 @@ namespace RCEdit.Core
                 List<DriveInfo> confirmedCards = new List<DriveInfo>();
                 foreach (DriveInfo di in DriveInfo.GetDrives())
                 {
-                    var d = di;
-
-                    if (DriveType.Removable == d.DriveType)
+                    if (DriveType.Removable == di.DriveType)
                     {
-                        foundCards.Add(d);
+                        foundCards.Add(di);
 
                         // Removable drives that carry RC-Programming-card.info are used without
                         // asking.
-                        if (File.Exists(d.RootDirectory + File_ProgrammingCardInfo))
+                        if (File.Exists(di.RootDirectory + File_ProgrammingCardInfo))
                         {
-                            confirmedCards.Add(d);
+                            confirmedCards.Add(di);
                         }
                     }
                 }
@@ -1636,8 +1630,7 @@ namespace RCEdit.Core
 
                             foreach (var card in confirmedCards)
                             {
-                                var d = card;
-                                FileInfo fi = new FileInfo(d.RootDirectory + File_ProgrammingCardInfo);
+                                FileInfo fi = new FileInfo(card.RootDirectory + File_ProgrammingCardInfo);
                                 fi.Create().Close();
                             }
                         }
@@ -1646,13 +1639,11 @@ namespace RCEdit.Core
 
                 foreach (var card in confirmedCards)
                 {
-                    var d = card;
-
                     try
                     {
                         // The old firmware file is removed first. Errors, such as a missing file,
                         // are ignored.
-                        File.Delete(d.RootDirectory + "rc.bin");
+                        File.Delete(card.RootDirectory + "rc.bin");
                     }
                     catch { }
 
@@ -1680,7 +1671,7 @@ namespace RCEdit.Core
                         // there also suppresses the firmware below.
                         if (Persistence.Library.Instance.ProjectOutputOptions.SkipInputBinFiles.Contains(fi.Name))
                             continue;
-                        File.Copy(fi.FullName, d.RootDirectory + fi.Name, true);
+                        File.Copy(fi.FullName, card.RootDirectory + fi.Name, true);
                           totalCopied =true;
                     }
                     
@@ -1690,7 +1681,7 @@ namespace RCEdit.Core
                         false == Persistence.Library.Instance.ProjectOutputOptions.SkipInputBinFiles.Contains("rc.bin"))
                     {
                           FirmwarePacker fp = new FirmwarePacker();
-                          fp.UnpackToDir(Persistence.Library.Instance.DefaultFirmware.Content, d.RootDirectory.FullName);
+                          fp.UnpackToDir(Persistence.Library.Instance.DefaultFirmware.Content, card.RootDirectory.FullName);
                           IsFirmwareCopiedToSDcard = true;
                     }
                 }
