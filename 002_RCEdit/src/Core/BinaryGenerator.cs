@@ -175,10 +175,9 @@ namespace RCEdit.Core
             else
             {
                 bool isLanguageDependent;
-                // Odd counters pick the Selected picture and even ones Default; the cast relies on
-                // Default = 0 and Selected = 1. Only valid after a generation has filled the
-                // mappings.
-                MappingPictureIDs.PictureType ptype = (MappingPictureIDs.PictureType)(selectCounter % 2 == 1 ? 1 : 0);
+                // Odd counters pick the Selected picture and even ones Default. Only valid after a
+                // generation has filled the mappings.
+                MappingPictureIDs.PictureType ptype = selectCounter % 2 == 1 ? MappingPictureIDs.PictureType.Selected : MappingPictureIDs.PictureType.Default;
                 int index = _LayerItemsPictureIDs.GetId(li, ptype, out isLanguageDependent);
 
                 if (!isLanguageDependent) return _PictureMappingHandler.GetValue(index);
